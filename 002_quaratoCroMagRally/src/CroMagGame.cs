@@ -146,7 +146,7 @@ namespace quarato.CroMagRally
 
             if (e.Gamer.PlayerIndex == SplitScreenPlayer2)
             {
-                if (currentHeartBeatMode == HeartBeatMode.PlayGame && GlobalMembersMain.gMultiplayerMode == MultiplayerMode.Locked)
+                if (currentHeartBeatMode == HeartBeatMode.PlayGame && GlobalMembersMain.gMultiplayerMode == MultiplayerMode.Split)
                 {
                     SetHeartBeatMode(HeartBeatMode.StartScreen, false);
                 }
@@ -253,7 +253,7 @@ namespace quarato.CroMagRally
             // Offline.
             gameInfo = new GameInfo();
             LoadingScreen.Load(screenManager, false, ControllingPlayer, new MainMenuScreen(restartMusic));
-            GlobalMembersMain.gNetworkMode = NetworkMode.Offline;
+            GlobalMembersMain.gNetworkMode = NetworkMode.None;
         }
 
         void SetupMultiplayer_Init()
@@ -309,7 +309,7 @@ namespace quarato.CroMagRally
         /// Records the mode before building its screen, so the new screen already sees the updated
         /// CurrentHeartBeatMode. Any value outside the switch changes the mode but loads no screen.
         /// </summary>
-        public void SetHeartBeatMode(HeartBeatMode mode, bool restartMusic)
+        public void SetHeartBeatMode(HeartBeatMode mode, bool restartMusic = false)
         {
             currentHeartBeatMode = mode;
             switch (mode)

@@ -53,13 +53,13 @@ namespace quarato.CroMagRally.Screens
 
             switch (multiplayerMode)
             {
-                case MultiplayerMode.Lan:
+                case MultiplayerMode.Split:
                     sessionType = NetworkSessionType.Local;
                     break;
-                case MultiplayerMode.Match:
+                case MultiplayerMode.ONLINE:
                     sessionType = NetworkSessionType.PlayerMatch;
                     break;
-                case MultiplayerMode.XboxLive:
+                case MultiplayerMode.SYSTEM_LINK:
                     sessionType = NetworkSessionType.SystemLink;
                     break;
             }

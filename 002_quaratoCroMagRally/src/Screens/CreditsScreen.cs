@@ -84,7 +84,7 @@ namespace quarato.CroMagRally.Screens
 
 
 		    // load special background geometry
-		    GlobalMembersSkeletonObj.LoadASkeleton(content, SkeletonType.SCARAB);
+		    GlobalMembersSkeletonObj.LoadASkeleton(content, SkeletonType.SKELETON_BUG);
 	    }
 
 
@@ -259,7 +259,7 @@ namespace quarato.CroMagRally.Screens
 		    // view.
 		    if (theNode.Health < 0.0f)
 		    {
-			    if ((theNode.StatusBits & StatusBits.ISCULLED) != 0)
+			    if ((theNode.StatusBits & StatusBits.STATUS_BIT_ISCULLED) != 0)
 			    {
 				    GlobalMembersObjects.DeleteObject(theNode);
 				    return;
@@ -344,7 +344,7 @@ namespace quarato.CroMagRally.Screens
 			    theStatus		= theNode.StatusBits;						// get object status
 
 			    // see if do even draw this object
-			    if ((theStatus & (StatusBits.HIDDEN | StatusBits.NO_DRAW | StatusBits.ISCULLED)) != 0)
+			    if ((theStatus & (StatusBits.STATUS_BIT_HIDDEN | StatusBits.STATUS_BIT_HIDDEN | StatusBits.STATUS_BIT_ISCULLED)) != 0)
 				    continue;
 
 			    // Alpha 0 in the node's color filter means fully transparent, so the object is
@@ -360,7 +360,7 @@ namespace quarato.CroMagRally.Screens
 
 			    // SPECIAL CASE: if this is an automatically fade-able object, do it now
 			    if (GlobalMembersObjects.gAutoFadeStartDist != 0.0f)														// see if auto-fade is being used at all
-				    if ((theStatus & StatusBits.AUTOFADE) != 0)												// see if this particular object is auto-fadeable
+				    if ((theStatus & StatusBits.STATUS_BIT_AUTOFADE) != 0)												// see if this particular object is auto-fadeable
 				    {
 					    dist = GlobalMembers3DMath.CalcQuickDistance(viewDef.camera.from.X, viewDef.camera.from.Z, theNode.Coord.X, theNode.Coord.Z);
 					    if (dist >= GlobalMembersObjects.gAutoFadeStartDist)													// see if started to fade out
@@ -381,7 +381,7 @@ namespace quarato.CroMagRally.Screens
 
 
 			    // billboard objects
-			    if ((theNode.StatusBits & StatusBits.BILLBOARDING) != 0)
+			    if ((theNode.StatusBits & StatusBits.STATUS_BIT_KEEPBACKFACES) != 0)
 				    bbMatrix = Matrix.CreateConstrainedBillboard(theNode.Coord, viewDef.camera.from, Vector3.UnitY, viewDef.camera.to, null);
     		    else
 				    bbMatrix = Matrix.CreateScale(theNode.Scale) *										// calc world matrix
@@ -395,7 +395,7 @@ namespace quarato.CroMagRally.Screens
 			    switch(theNode.Genre)
 			    {
 				    //-------------------------------------------------------
-				    case Genre.SKELETON_GENRE:
+				    case Genre.GENRE_SKELETON:
     				
                         GlobalMembersBones.UpdateSkinnedGeometry(ref theNode);		// update bone coords and matrices
 
@@ -425,7 +425,7 @@ namespace quarato.CroMagRally.Screens
 						break;
 
 				    //-----------------------------------------
-				    case Genre.SPRITE_GENRE:
+				    case Genre.GENRE_SPRITE:
 					    if (theNode.SpriteMO == null)
 						    break;
 
@@ -455,12 +455,12 @@ namespace quarato.CroMagRally.Screens
 					    break;
 
 				    //--------------------------
-				    case Genre.PARTICLE_GENRE:
+				    case Genre.GENRE_METAOBJECT:
 					    theNode.CustomDrawFunction(theNode, bbMatrix, localMatrix, projMatrix);
 					    break;
 
 				    //--------------------------
-				    case Genre.CUSTOM_GENRE:
+				    case Genre.GENRE_CUSTOM:
 					    theNode.CustomDrawFunction(theNode, bbMatrix, localMatrix, projMatrix);
 					    break;
 

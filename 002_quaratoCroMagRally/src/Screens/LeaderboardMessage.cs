@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using quarato.XNA.Networking;
 using Microsoft.Xna.Framework.Net;
-using LIVESupport;
+using static quarato.Zenrerix.LIVESupport;
 
 namespace quarato.CroMagRally.Screens
 {
@@ -12,7 +12,7 @@ namespace quarato.CroMagRally.Screens
         public List<LeaderboardEntry2>[] leaderboards;
         public LeaderboardMessage()
         {
-            MsgType = MultiplayerMessage.MessageType.LEADERBOARD_MSG;
+            MsgType = MultiplayerMessage.MessageType.Leaderboards;
         }
         public override void Write(PacketWriter writer)
         {

@@ -119,7 +119,7 @@ namespace quarato.CroMagRally.Screens
 			C12Game game = C12Game.Game;
 			// A read starts only from Idle. Setting the Waiting state before BeginRead stops the
 			// next Update from starting a second read while this one is in flight.
-			if (game.Gamestate == C12Game.LIVEState.LoggedIn && gameState == GameState.Idle)
+			if (game.Gamestate == C12Game.LIVEState.READY && gameState == GameState.Idle)
 			{
 				SignedInGamer gamer = Gamer.SignedInGamers[PlayerIndex.One];
 				gameState = GameState.WaitingForBestTimeLeaderboard;

@@ -43,13 +43,13 @@ namespace quarato.CroMagRally.Screens {
         bool allowLeaderboardUpdates = true;
 
         public static string[] networkModeNames = new string[] { "", Strings.race, Strings.capture_flag, Strings.tag };
-        public static TrackNum[] gRaceTrackPlayerList = new TrackNum[] {TrackNum.TRACK_ROLLING_HILLS, TrackNum.TRACK_WOOLLY_ISLANDS, TrackNum.TRACK_VOLCANO_VOYAGE,
-            TrackNum.TRACK_FLING_FLING_FLING, TrackNum.TRACK_GRAND_CANYON,
-            TrackNum.TRACK_FOOZLA_JUNGLE, TrackNum.TRACK_FOOZLA_JUNGLE + 1, TrackNum.TRACK_FOOZLA_JUNGLE + 2 };
-        public static TrackNum[] gCaptureFlagTrackList = new TrackNum[] { TrackNum.TRACK_SLEDGE_HAMMER, TrackNum.TRACK_SWERVE_SERVE, TrackNum.TRACK_TRENCH_WARFARE,
-            TrackNum.TRACK_PING_BALL, TrackNum.TRACK_TUG_OF_WAR, TrackNum.TRACK_BAD_BLOCKADE, TrackNum.TRACK_MOON_MINE};
-        public static TrackNum[] gTagTrackList = new TrackNum[] { TrackNum.TRACK_SUDDEN_DEATH, TrackNum.TRACK_SLEDGE_HAMMER, TrackNum.TRACK_SWERVE_SERVE,
-            TrackNum.TRACK_TRENCH_WARFARE, TrackNum.TRACK_PING_BALL, TrackNum.TRACK_TUG_OF_WAR, TrackNum.TRACK_BAD_BLOCKADE, TrackNum.TRACK_MOON_MINE};
+        public static TrackNum[] gRaceTrackPlayerList = new TrackNum[] {TrackNum.TRACK_NUM_DESERT, TrackNum.TRACK_NUM_JUNGLE, TrackNum.TRACK_NUM_ICE,
+            TrackNum.TRACK_NUM_CRETE, TrackNum.TRACK_NUM_CHINA,
+            TrackNum.TRACK_NUM_EGYPT, TrackNum.TRACK_NUM_EGYPT + 1, TrackNum.TRACK_NUM_EGYPT + 2 };
+        public static TrackNum[] gCaptureFlagTrackList = new TrackNum[] { TrackNum.TRACK_NUM_CELTIC, TrackNum.TRACK_NUM_COLISEUM, TrackNum.TRACK_NUM_MAZE,
+            TrackNum.TRACK_NUM_RAMPS, TrackNum.TRACK_NUM_SPIRAL, TrackNum.TRACK_NUM_STONEHENGE, TrackNum.TRACK_NUM_TARPITS};
+        public static TrackNum[] gTagTrackList = new TrackNum[] { TrackNum.TRACK_NUM_AZTEC, TrackNum.TRACK_NUM_CELTIC, TrackNum.TRACK_NUM_COLISEUM,
+            TrackNum.TRACK_NUM_MAZE, TrackNum.TRACK_NUM_RAMPS, TrackNum.TRACK_NUM_SPIRAL, TrackNum.TRACK_NUM_STONEHENGE, TrackNum.TRACK_NUM_TARPITS};
 
         public static Dictionary<string, VehicleNum> playerCars;
         public static Dictionary<string, CharacterNum> playerDrivers;
@@ -647,7 +647,7 @@ namespace quarato.CroMagRally.Screens {
                     if (networkSession != null && networkSession.AllGamers.Count < 2) {
 
                         MessageBoxScreen messageBox;
-                        if ((croMagGame.Settings.multiplayerMode == MultiplayerMode.SPLIT_SCREEN) && (croMagGame.SplitScreenPlayer2 == null)) {
+                        if ((croMagGame.Settings.multiplayerMode == MultiplayerMode.Split) && (croMagGame.SplitScreenPlayer2 == null)) {
                             messageBox = new MessageBoxScreen(Strings.net_play_no_splitscreen, false);
                         } else {
                             messageBox = new MessageBoxScreen(Strings.net_play_solo);
@@ -741,7 +741,7 @@ namespace quarato.CroMagRally.Screens {
                         }
 
                         // If this is a non-hosting client and playing splitscreen, send the appropriate person's info.
-                        if (!gamer.IsHost && croMagGame.Settings.multiplayerMode == MultiplayerMode.SPLIT_SCREEN) {
+                        if (!gamer.IsHost && croMagGame.Settings.multiplayerMode == MultiplayerMode.Split) {
                             playerSettingsMsg.carNum = (VehicleNum)GlobalMembersPlayer.gLobbyInfo[1].vehicleType;
                             playerSettingsMsg.charNum = (CharacterNum)GlobalMembersPlayer.gLobbyInfo[1].sex;
                         }
@@ -801,7 +801,7 @@ namespace quarato.CroMagRally.Screens {
             CroMagGame croMagGame = (CroMagGame)C12Game.Game;
             NetworkSession networkSession = (NetworkSession)croMagGame.Services.GetService(typeof(NetworkSession));
 
-            if (networkSession != null && croMagGame.Settings.multiplayerMode != MultiplayerMode.SPLIT_SCREEN) {
+            if (networkSession != null && croMagGame.Settings.multiplayerMode != MultiplayerMode.Split) {
                 foreach (LocalNetworkGamer gamer in networkSession.LocalGamers) {
                     for (int i = 0; i < playerListMsg.NumPlayers; i++) {
                         if (GlobalMembersPlayer.gPlayerIDList[i] == gamer.Gamertag) {

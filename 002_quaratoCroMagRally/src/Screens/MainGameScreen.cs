@@ -562,7 +562,7 @@ namespace quarato.CroMagRally.Screens
 				{
 						// network game
 					if (Main.gNetGameStarted == true && 
-						Main.gNetworkMode == NetworkMode.Advanced &&
+						Main.gNetworkMode == NetworkMode.RACE &&
 						Player.gPlayerInfo[i].isComputer == false)
 					{
 						// if any player is not done just set the race in progress back to true
@@ -828,7 +828,7 @@ namespace quarato.CroMagRally.Screens
 
 			if (Main.gMultiplayerMode == MultiplayerMode.Split)
 			{
-				if (Main.gNetworkMode == NetworkMode.Advanced)
+				if (Main.gNetworkMode == NetworkMode.RACE)
 				{
 					Terrain.gSuperTileActiveRange = 5;
 				}

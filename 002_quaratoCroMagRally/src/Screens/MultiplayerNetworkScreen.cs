@@ -102,7 +102,7 @@ namespace quarato.CroMagRally.Screens
         {
             CroMagGame game = C12Game.Game as CroMagGame;
             game.Settings.gameMode = GameMode.MULTIPLAYER;
-            game.Settings.multiplayerMode = MultiplayerMode.SPLITSCREEN;
+            game.Settings.multiplayerMode = MultiplayerMode.Split;
             try
             {
                 // Both limits are two: this player plus one more local player, with no remote

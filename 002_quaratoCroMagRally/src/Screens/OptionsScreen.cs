@@ -299,7 +299,7 @@ namespace quarato.CroMagRally.Screens
             // ang. MoveBug steps them by minus the sin and cos of their heading, so at ang 0 a bug
             // starts at (0, 0, 400) and walks toward the centre.
             float ang = (float)rand.NextDouble() * MathHelper.Pi * 2.0f;
-            GlobalMembersObjects.gNewObjectDefinition.type = (int)MetaObjectType.OBJECT_Bunny;
+            GlobalMembersObjects.gNewObjectDefinition.type = (int)SkeletonType.SKELETON_BUG;
             GlobalMembersObjects.gNewObjectDefinition.animNum = 0;
 
             GlobalMembersObjects.gNewObjectDefinition.coord.X = (float)Math.Sin(ang) * 400;
@@ -332,7 +332,7 @@ namespace quarato.CroMagRally.Screens
             theNode.Health -= fps;
             // A bug is deleted here only when its Health is below zero and STATUS_BIT_KILLME is
             // already set. If either condition is missing, it keeps moving.
-            if((theNode.Health < 0) && (theNode.StatusBits & StatusBits.STATUS_BIT_KILLME) != 0)
+            if((theNode.Health < 0) && (theNode.StatusBits & StatusBits.STATUS_BIT_ISCULLED) != 0)
             {
                 GlobalMembersObjects.DeleteObject(theNode);
                 return;
@@ -397,7 +397,7 @@ namespace quarato.CroMagRally.Screens
             {
                 StatusBits statusBits = theNodePtr.StatusBits;
                 // Hidden, culled and KILLME nodes stay in the list but are not drawn.
-                const StatusBits UNNEEDED = StatusBits.STATUS_BIT_HIDDEN | StatusBits.STATUS_BIT_ISCULLED | StatusBits.STATUS_BIT_KILLME;
+                const StatusBits UNNEEDED = StatusBits.STATUS_BIT_HIDDEN | StatusBits.STATUS_BIT_ISCULLED | StatusBits.STATUS_BIT_ISCULLED;
 
                 if((statusBits & UNNEEDED) == 0)
                 {
@@ -442,14 +442,14 @@ namespace quarato.CroMagRally.Screens
                         // Vector3.Up adds no rotation, so it only moves the object to Coord. With
                         // the bit set, the object is a billboard turning about Y toward the
                         // camera, and Scale and Rot are not applied.
-                        Matrix world = ((statusBits & StatusBits.STATUS_BIT_ROTZFIRST) == 0)
+                        Matrix world = ((statusBits & StatusBits.STATUS_BIT_KEEPBACKFACES) == 0)
                             ? (Matrix.CreateScale(theNodePtr.Scale) * Matrix.CreateRotationX(theNodePtr.Rot.X)
                                     * Matrix.CreateRotationY(theNodePtr.Rot.Y) * Matrix.CreateRotationZ(theNodePtr.Rot.Z) * Matrix.CreateWorld(theNodePtr.Coord, -Vector3.UnitZ, Vector3.Up))
                             : Matrix.CreateConstrainedBillboard(theNodePtr.Coord, viewDef.camera.from, Vector3.UnitY, viewDef.camera.to, null);
 
                         switch((Genre)theNodePtr.Genre)
                         {
-                        case Genre.HORIZONTAL_TRQ_SKELETON:
+                        case Genre.GENRE_SKELETON:
                             GlobalMembersBones.UpdateSkinnedGeometry(ref theNodePtr);
 
                             Model helmutModel = GlobalMembersSkeletonObj.gSkeletonModels[theNodePtr.Type];
@@ -480,7 +480,7 @@ namespace quarato.CroMagRally.Screens
                             }
 
                             break;
-                        case Genre.HORIZONTAL_SPRITE:
+                        case Genre.GENRE_SPRITE:
                             // Do stuff if sprite
                             if(theNodePtr.SpriteMO != null)
                             {
@@ -515,10 +515,10 @@ namespace quarato.CroMagRally.Screens
                             }
 
                             break;
-                        case Genre.HORIZONTAL_CAROUSEL:
+                        case Genre.GENRE_METAOBJECT:
                             theNodePtr.CustomDrawFunction(theNodePtr, world, localToView, viewToFrustum);
                             break;
-                        case Genre.HORIZONTAL_CUSTOM:
+                        case Genre.GENRE_CUSTOM:
                             theNodePtr.CustomDrawFunction(theNodePtr, world, localToView, viewToFrustum);
                             break;
                         default:

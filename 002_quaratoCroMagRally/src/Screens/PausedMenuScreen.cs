@@ -137,7 +137,7 @@ namespace quarato.CroMagRally.Screens
             // Only single-player asks for confirmation; in a networked race the exit takes effect
             // at once, because the host ending the game or a player leaving affects the other
             // players' session state.
-            if (Zenrerix.GlobalMembersMain.gMultiplayerMode == Zenrerix.MultiplayerMode.SinglePlayer)
+            if (Zenrerix.GlobalMembersMain.gMultiplayerMode == Zenrerix.MultiplayerMode.Single)
             {
                 // Create the menu items
                 List<string> messageBoxItems = new List<string>();

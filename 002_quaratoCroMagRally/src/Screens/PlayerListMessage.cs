@@ -12,14 +12,14 @@ namespace quarato.CroMagRally.Screens
         public PlayerListMessage(int numPlayers)
         {
             NumPlayers = numPlayers;
-            MsgType = MultiplayerMessage.MessageType.PLAYER_LIST_MSG;
+            MsgType = MultiplayerMessage.MessageType.PlayerList;
             
         }
         public PlayerListMessage()
             : base()
         {
             NumPlayers = -1;
-            MsgType = MultiplayerMessage.MessageType.PLAYER_LIST_MSG;
+            MsgType = MultiplayerMessage.MessageType.PlayerList;
         }
         public override void Write(PacketWriter writer)
         {

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
+using quarato.XNA;
 using quarato.XNA.ScreenManager;
 using quarato.Zenrerix;
 
@@ -71,12 +72,12 @@ namespace quarato.CroMagRally.Screens
             foreach (MenuEntry entry in this.MenuEntries)
                 entry.LoadContent(content);
 
-			GlobalMembersSkeletonObj.LoadASkeleton(content, SkeletonType.MENU_LOGO);
+			GlobalMembersSkeletonObj.LoadASkeleton(content, SkeletonType.SKELETON_BUG);
 
 			// gNewObjectDefinition is a shared template; every field the sprite needs is set here
 			// because values left from earlier objects would otherwise carry over.
 			GlobalMembersObjects.gNewObjectDefinition.group = (int)GlobalMembersObjects.GROUP_BASIC;
-			GlobalMembersObjects.gNewObjectDefinition.type = (int)MenuObj.MENU_LOGO_OBJ; 
+			GlobalMembersObjects.gNewObjectDefinition.type = (int)MetaObjectType.OBJECT_Logo; 
 			GlobalMembersObjects.gNewObjectDefinition.coord.X = viewport.Width / 2f;
 			GlobalMembersObjects.gNewObjectDefinition.coord.Y = 90;
 			GlobalMembersObjects.gNewObjectDefinition.coord.Z = 0;
@@ -135,9 +136,9 @@ namespace quarato.CroMagRally.Screens
 		{
 			GlobalMembersAudio.OAL_PlaySound2D_Parms(SoundEffectNum.CROW_ALERT1, -.5f, GlobalMembersRandom.RandomRange_Float(.66f, 1.0f), 1, false, true);
 			CroMagGame game = (CroMagGame)this.ScreenManager.Game;
-            game.Settings.gameMode = GameMode.Race;
-			GlobalMembersMain.gNetworkMode = NetworkMode.NONE;
-			GlobalMembersMain.gMultiplayerMode = MultiplayerMode.SINGLEPLAYER;
+            game.Settings.gameMode = GameMode.GAME_MODE_SINGLE;
+			GlobalMembersMain.gNetworkMode = NetworkMode.None;
+			GlobalMembersMain.gMultiplayerMode = MultiplayerMode.Single;
 			game.SetHeartBeatMode(CroMagGame.HeartBeatMode.SelectTrack, false);
 		}
 
@@ -250,7 +251,7 @@ namespace quarato.CroMagRally.Screens
 			// them toward the centre first.
 			float	r = ((float)rand.NextDouble()) * MathHelper.Pi * 2;
 
-			GlobalMembersObjects.gNewObjectDefinition.type = (int)BugEnum.BUG_OBJ;
+			GlobalMembersObjects.gNewObjectDefinition.type = (int)SkeletonType.SKELETON_BUG;
 			GlobalMembersObjects.gNewObjectDefinition.animNum = 0;
 
 			GlobalMembersObjects.gNewObjectDefinition.coord.X = (float)Math.Sin(r) * 400;
@@ -280,7 +281,7 @@ namespace quarato.CroMagRally.Screens
 			// removal after about two seconds.
 			theNode.Health -= fps;
 			if (theNode.Health < 0)
-				if ((theNode.StatusBits & StatusBits.GLOBAL_OBJECTS_REMOVE_ON_EXIT) != 0)
+				if ((theNode.StatusBits & StatusBits.STATUS_BIT_ISCULLED) != 0)
 				{
 					GlobalMembersObjects.DeleteObject(theNode);
 					return;
@@ -339,7 +340,7 @@ namespace quarato.CroMagRally.Screens
 				StatusBits statusBits = theNode.StatusBits;
 				// Objects that are culled, invisible or fully transparent are skipped before any
 				// matrix is built.
-				if ((statusBits & (StatusBits.CULLED | StatusBits.INVISIBLE)) == 0)
+				if ((statusBits & (StatusBits.STATUS_BIT_ISCULLED | StatusBits.STATUS_BIT_HIDDEN)) == 0)
 				{
 					GlobalMembersMetaObjects.gGlobalTransparency = theNode.ColorFilter.A / 255.0f;
 					if (!(GlobalMembersMetaObjects.gGlobalTransparency <= 0.0f))
@@ -352,7 +353,7 @@ namespace quarato.CroMagRally.Screens
 						//autofade
 						//---------------------------------------
 						if (GlobalMembersObjects.gAutoFadeStartDist != 0)
-							if ((int)(statusBits & StatusBits.AUTO_FADE) != 0)
+							if ((int)(statusBits & StatusBits.STATUS_BIT_AUTOFADE) != 0)
 							{
 								float dist = GlobalMembers3DMath.CalcQuickDistance(viewDef.camera.from.X, viewDef.camera.from.Z, theNode.Coord.X, theNode.Coord.Z);
 								if (dist >= GlobalMembersObjects.gAutoFadeStartDist)
@@ -375,7 +376,7 @@ namespace quarato.CroMagRally.Screens
 						// Sprites use a billboard constrained to the Y axis so they face the
 						// camera; other objects use scale, then X, Y, Z rotation, then the world
 						// placement.
-						if ((theNode.StatusBits & StatusBits.SPRITE) != 0) //2d always face camera
+						if ((theNode.StatusBits & StatusBits.STATUS_BIT_KEEPBACKFACES) != 0) //2d always face camera
 						{
 							Vector3 identityNormal = new Vector3(0, 1, 0);
 							transformMatrix = Matrix.CreateConstrainedBillboard(theNode.Coord, viewDef.camera.from, identityNormal, viewDef.camera.to, null);
@@ -387,7 +388,7 @@ namespace quarato.CroMagRally.Screens
 
 						switch (theNode.Genre)
 						{
-							case Genre.SkeletonType:
+							case Genre.GENRE_SKELETON:
 								GlobalMembersBones.UpdateSkinnedGeometry(ref theNode);
 
 								Model model = GlobalMembersSkeletonObj.gSkeletonModels[theNode.Type];
@@ -413,7 +414,7 @@ namespace quarato.CroMagRally.Screens
 									mesh.Draw();
 								}
 								break;
-                            case Genre.SpriteType:
+                            case Genre.GENRE_SPRITE:
                                 if (theNode.SpriteMO == null)
                                     continue;
                                 else
@@ -442,10 +443,10 @@ namespace quarato.CroMagRally.Screens
                                     GlobalMembersOGL_Support.OGL_PopState(graphicsDevice);
                                 }
                                 break;
-							case Genre.CustomDrawType:
+							case Genre.GENRE_CUSTOM:
 								theNode.CustomDrawFunction(theNode, transformMatrix, viewMatrix, projectionMatrix);
 								break;
-							case Genre.Model:
+							case Genre.GENRE_METAOBJECT:
 								theNode.CustomDrawFunction(theNode, transformMatrix, viewMatrix, projectionMatrix);
 								break;
 							default:

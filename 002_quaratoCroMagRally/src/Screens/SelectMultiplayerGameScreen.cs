@@ -18,19 +18,19 @@ namespace quarato.CroMagRally.Screens
         /// Repeated entries weight the random pick. For example, IceCreamStore fills 4 of the 15
         /// slots, so it is drawn 4 times in 15, while DinoDrag is drawn once in 15.
         /// </summary>
-        static public TrackNum[] gRaceTrack2PlayerList = new TrackNum[15] { TrackNum.IceCreamStore, TrackNum.IceCreamStore, TrackNum.IceCreamStore, TrackNum.IceCreamStore, TrackNum.ZooSafari, TrackNum.ZooSafari, TrackNum.ZooSafari, TrackNum.Scotland, TrackNum.Scotland, TrackNum.Christmas, TrackNum.Christmas, TrackNum.CaveSlide, TrackNum.CaveSlide, TrackNum.RollerCoaster, TrackNum.DinoDrag };
+        static public TrackNum[] gRaceTrack2PlayerList = new TrackNum[15] { TrackNum.TRACK_NUM_DESERT, TrackNum.TRACK_NUM_DESERT, TrackNum.TRACK_NUM_DESERT, TrackNum.TRACK_NUM_DESERT, TrackNum.TRACK_NUM_JUNGLE, TrackNum.TRACK_NUM_JUNGLE, TrackNum.TRACK_NUM_JUNGLE, TrackNum.TRACK_NUM_ICE, TrackNum.TRACK_NUM_ICE, TrackNum.TRACK_NUM_CHINA, TrackNum.TRACK_NUM_CHINA, TrackNum.TRACK_NUM_EGYPT, TrackNum.TRACK_NUM_EGYPT, TrackNum.TRACK_NUM_EUROPE, TrackNum.TRACK_NUM_SCANDINAVIA };
         /// <summary>
         /// Used when more than one multiplayer player is counted. RollerCoaster is listed twice, so
         /// it is drawn 2 times in 9.
         /// </summary>
-        static public TrackNum[] gRaceTrack34PlayerList = new TrackNum[9] { TrackNum.IceCreamStore, TrackNum.ZooSafari, TrackNum.Scotland, TrackNum.Atlantica, TrackNum.Christmas, TrackNum.CaveSlide, TrackNum.RollerCoaster, TrackNum.RollerCoaster, TrackNum.DinoDrag};
+        static public TrackNum[] gRaceTrack34PlayerList = new TrackNum[9] { TrackNum.TRACK_NUM_DESERT, TrackNum.TRACK_NUM_JUNGLE, TrackNum.TRACK_NUM_ICE, TrackNum.TRACK_NUM_CRETE, TrackNum.TRACK_NUM_CHINA, TrackNum.TRACK_NUM_EGYPT, TrackNum.TRACK_NUM_EUROPE, TrackNum.TRACK_NUM_EUROPE, TrackNum.TRACK_NUM_SCANDINAVIA};
 
         /// <summary>
         /// The capture-the-flag and tag lists hold the same 14 entries and are indexed with the
         /// same 0..13 range. Keep their lengths in step with those bounds.
         /// </summary>
-        static public TrackNum[] gCaptureFlagTrackList = new TrackNum[14] { TrackNum.Arctic, TrackNum.Arctic, TrackNum.CircusGround, TrackNum.CircusGround, TrackNum.HottubElectric, TrackNum.HottubElectric, TrackNum.SnakeRiver, TrackNum.SnakeRiver, TrackNum.Mars, TrackNum.Mars, TrackNum.InNOut, TrackNum.RolledUp, TrackNum.CircusTop, TrackNum.CircusTop };
-        static public TrackNum[] gTagTrackList = new TrackNum[14] { TrackNum.Arctic, TrackNum.Arctic, TrackNum.CircusGround, TrackNum.CircusGround, TrackNum.HottubElectric, TrackNum.HottubElectric, TrackNum.SnakeRiver, TrackNum.SnakeRiver, TrackNum.Mars, TrackNum.Mars, TrackNum.InNOut, TrackNum.RolledUp, TrackNum.CircusTop, TrackNum.CircusTop };
+        static public TrackNum[] gCaptureFlagTrackList = new TrackNum[14] { TrackNum.TRACK_NUM_AZTEC, TrackNum.TRACK_NUM_AZTEC, TrackNum.TRACK_NUM_CELTIC, TrackNum.TRACK_NUM_CELTIC, TrackNum.TRACK_NUM_COLISEUM, TrackNum.TRACK_NUM_COLISEUM, TrackNum.TRACK_NUM_MAZE, TrackNum.TRACK_NUM_MAZE, TrackNum.TRACK_NUM_RAMPS, TrackNum.TRACK_NUM_RAMPS, TrackNum.TRACK_NUM_SPIRAL, TrackNum.TRACK_NUM_STONEHENGE, TrackNum.TRACK_NUM_TARPITS, TrackNum.TRACK_NUM_TARPITS };
+        static public TrackNum[] gTagTrackList = new TrackNum[14] { TrackNum.TRACK_NUM_AZTEC, TrackNum.TRACK_NUM_AZTEC, TrackNum.TRACK_NUM_CELTIC, TrackNum.TRACK_NUM_CELTIC, TrackNum.TRACK_NUM_COLISEUM, TrackNum.TRACK_NUM_COLISEUM, TrackNum.TRACK_NUM_MAZE, TrackNum.TRACK_NUM_MAZE, TrackNum.TRACK_NUM_RAMPS, TrackNum.TRACK_NUM_RAMPS, TrackNum.TRACK_NUM_SPIRAL, TrackNum.TRACK_NUM_STONEHENGE, TrackNum.TRACK_NUM_TARPITS, TrackNum.TRACK_NUM_TARPITS };
         public Texture2D backgroundTexture;
         public Rectangle screenRect;
         #endregion
@@ -84,7 +84,7 @@ namespace quarato.CroMagRally.Screens
             GlobalMembersAudio.OAL_PlaySound2D_Parms(SoundEffectNum.BUTTONOK, -0.5f, GlobalMembersRandom.RandomRange_Float(0.66f, 1f), 1f, false, true);
             CroMagGame g = (CroMagGame)C12Game.Game;
 
-            g.Settings.networkMode = NetworkMode.System;
+            g.Settings.networkMode = NetworkMode.RACE;
             uint i;
             TrackNum trackID;
             do
@@ -122,7 +122,7 @@ namespace quarato.CroMagRally.Screens
             GlobalMembersAudio.OAL_PlaySound2D_Parms(SoundEffectNum.BUTTONOK, -0.5f, GlobalMembersRandom.RandomRange_Float(0.66f, 1f), 1f, false, true);
             CroMagGame g = (CroMagGame)C12Game.Game;
 
-            g.Settings.networkMode = NetworkMode.FlagCaptor;
+            g.Settings.networkMode = NetworkMode.CAPTURE_FLAG;
             uint i;
             TrackNum trackNum;
             do
@@ -150,7 +150,7 @@ namespace quarato.CroMagRally.Screens
             GlobalMembersAudio.OAL_PlaySound2D_Parms(SoundEffectNum.BUTTONOK, -0.5f, GlobalMembersRandom.RandomRange_Float(0.66f, 1f), 1f, false, true);
             CroMagGame g = (CroMagGame)C12Game.Game;
 
-            g.Settings.networkMode = NetworkMode.Tag;
+            g.Settings.networkMode = NetworkMode.TAG;
             uint i;
             TrackNum trackNum;
             do

@@ -279,14 +279,14 @@ namespace quarato.CroMagRally.Screens
         {
             GlobalMembersAudio.OAL_PlaySound2D_Parms(SoundEffectNum.SND_BRIKXCLICK, 0.0f, 1.1f, 1.0f, false, true);
             CroMagGame game = (CroMagGame)ScreenManager.Game;
-            game.SetHeartBeatMode(quarato.CroMagRally.Screens.CroMagGame.HeartBeatMode.MainMenu, false);
+            game.SetHeartBeatMode(CroMagGame.HeartBeatMode.MainMenu, false);
         }
 
         private void SelectNextTrack()
         {
             // Stops at the last track instead of wrapping around; the setting is still saved and
             // the slide restarted even when the track does not change.
-            if (activeTrack < TrackNum.TRACK_ATLANTIS)
+            if (activeTrack < TrackNum.TRACK_NUM_ATLANTIS)
             {
                 activeTrack += 1;
 
@@ -301,7 +301,7 @@ namespace quarato.CroMagRally.Screens
 
         private void SelectPrevTrack()
         {
-            if (activeTrack > TrackNum.TRACK_SANDY)
+            if (activeTrack > TrackNum.TRACK_NUM_DESERT)
             {
                 activeTrack -= 1;
                 
@@ -340,13 +340,13 @@ namespace quarato.CroMagRally.Screens
 
                 // The Atlantis track goes straight into the race and skips the vehicle selection
                 // screen.
-                if (activeTrack == TrackNum.TRACK_ATLANTIS)
+                if (activeTrack == TrackNum.TRACK_NUM_ATLANTIS)
                 {
-                    game.SetHeartBeatMode(quarato.CroMagRally.Screens.CroMagGame.HeartBeatMode.PlayGame, false);
+                    game.SetHeartBeatMode(CroMagGame.HeartBeatMode.PlayGame, false);
                 }
                 else
                 {
-                    game.SetHeartBeatMode(quarato.CroMagRally.Screens.CroMagGame.HeartBeatMode.SelectVehicle, false);
+                    game.SetHeartBeatMode(CroMagGame.HeartBeatMode.SelectVehicle, false);
                 }
             }
         }
@@ -434,7 +434,7 @@ namespace quarato.CroMagRally.Screens
                 // Only the first trial-locked track shows the purchase message. Every other locked
                 // track names the track before it, which is always valid because index 0 is always
                 // unlocked and never reaches this branch.
-                if (C12Game.Game.IsTrial && ((int)activeTrack == (int)TrackNum.TRACK_DESERT))
+                if (C12Game.Game.IsTrial && ((int)activeTrack == (int)TrackNum.TRACK_NUM_JUNGLE))
                     tempSb.AppendFormat("Purchase Full Game to unlock");
                 else
                     tempSb.AppendFormat("Finish {0} in first, second, or third place to unlock", arrTrackName[((int)activeTrack) - 1]);
