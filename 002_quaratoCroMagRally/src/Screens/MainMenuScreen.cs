@@ -82,6 +82,7 @@ namespace quarato.CroMagRally.Screens
             settingsMenuEntry.Selected += SettingsMenuEntrySelected;
             helpMenuEntry.Selected += HelpMenuEntrySelected;
             leaderboardsMenuEntry.Selected += leaderboardsMenuEntry_Selected;
+            achievementsMenuEntry.Selected += AchievementsMenuEntrySelected;
             // buyNowMenuEntry is only non-null in trial mode, so wiring it is guarded by the same
             // check.
             if (C12Game.Game.IsTrial == true)
@@ -95,6 +96,7 @@ namespace quarato.CroMagRally.Screens
             multiplayerGameMenuEntry.Selected += MultiplayerGameMenuEntrySelected;
             MenuEntries.Add(multiplayerGameMenuEntry);
             MenuEntries.Add(leaderboardsMenuEntry);
+            MenuEntries.Add(achievementsMenuEntry);
             MenuEntries.Add(settingsMenuEntry);
             MenuEntries.Add(helpMenuEntry);
 
@@ -203,7 +205,7 @@ namespace quarato.CroMagRally.Screens
             GlobalMembersMain.gNetGameStarted = false;
             GlobalMembersPlayer.gNetworkSession = null;
 
-            crmGame.SetHeartBeatMode(CroMagGame.HeartBeatMode.SelectTrack, false);
+            crmGame.SetHeartBeatMode(CroMagGame.HeartBeatMode.SelectMode, false);
         }
 
         /// <summary>
@@ -264,7 +266,7 @@ namespace quarato.CroMagRally.Screens
         {
             GlobalMembersAudio.OAL_PlaySound2D_Parms(SoundEffectNum.SOUNDFX_GUIPRESS, 
                  -0.5f, GlobalMembersRandom.RandomRange_Float(0.66f, 1f), 1f, false, true);
-            ScreenManager.AddScreen(new SettingsScreen(), e.PlayerIndex);
+            ScreenManager.AddScreen(new OptionsScreen(), e.PlayerIndex);
         }
 
         /// <summary>
@@ -275,6 +277,13 @@ namespace quarato.CroMagRally.Screens
             GlobalMembersAudio.OAL_PlaySound2D_Parms(SoundEffectNum.SOUNDFX_GUIPRESS, 
                  -0.5f, GlobalMembersRandom.RandomRange_Float(0.66f, 1f), 1f, false, true);
             ScreenManager.AddScreen(new HelpScreen(), e.PlayerIndex);
+        }
+
+        void AchievementsMenuEntrySelected(object sender, PlayerIndexEventArgs e)
+        {
+            GlobalMembersAudio.OAL_PlaySound2D_Parms(SoundEffectNum.SOUNDFX_GUIPRESS, 
+                 -0.5f, GlobalMembersRandom.RandomRange_Float(0.66f, 1f), 1f, false, true);
+            ScreenManager.AddScreen(new AchievementsScreen(), e.PlayerIndex);
         }
 
         void GameCenterMenuEntrySelected(object sender, PlayerIndexEventArgs e)

@@ -77,7 +77,7 @@ namespace quarato.CroMagRally.Screens
             game.Settings.multiplayerMode = MultiplayerMode.ONLINE;
             // For online and system link, creating or finding the session is left to the heartbeat
             // mode. This screen creates no session for them.
-            game.SetHeartBeatMode(CroMagGame.HeartBeatMode.CreateOrFindSession, false);
+            game.SetHeartBeatMode(CroMagGame.HeartBeatMode.SelectMultiplayerGameType, false);
         }
         void SplitScreenMenuEntrySelected(object sender, PlayerIndexEventArgs ea)
         {
@@ -92,7 +92,7 @@ namespace quarato.CroMagRally.Screens
             CroMagGame game = C12Game.Game as CroMagGame;
             game.Settings.gameMode = GameMode.MULTIPLAYER;
             game.Settings.multiplayerMode = MultiplayerMode.SYSTEM_LINK;
-            game.SetHeartBeatMode(CroMagGame.HeartBeatMode.CreateOrFindSession, false);
+            game.SetHeartBeatMode(CroMagGame.HeartBeatMode.SelectMultiplayerGameType, false);
         }
         /// <summary>
         /// Split screen is a Local session created here directly, with the controlling player as
