@@ -271,12 +271,12 @@ namespace quarato.CroMagRally
         {
             // The session is disposed before the heartbeat mode changes.
             Dispose();
-            if (!string.IsNullOrEmpty(sessionEndMessage))
-            {
-                new MessageBoxScreen(sessionEndMessage, false);
-            }
             CroMagGame game = screenManager.Game as CroMagGame;
             game.SetHeartBeatMode(destination, true);
+            if (!string.IsNullOrEmpty(sessionEndMessage))
+            {
+                screenManager.AddScreen(new MessageBoxScreen(sessionEndMessage, false), null);
+            }
         }
         /// <summary>
         /// Returns the first registered component of this type, or null.

@@ -33,11 +33,6 @@ namespace Microsoft.Xna.Framework.Net
         {
             get { return Shared.OpenPublicGamerSlots; }
         }
-
-        public NetworkSessionProperties SessionProperties
-        {
-            get { return Shared.Properties; }
-        }
     }
 
     public sealed class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>, IDisposable
@@ -94,10 +89,7 @@ namespace Microsoft.Xna.Framework.Net
         public NetworkSessionJoinException(NetworkSessionJoinError joinError)
             : base("The session could not be joined: " + joinError + ".")
         {
-            JoinError = joinError;
         }
-
-        public NetworkSessionJoinError JoinError { get; private set; }
     }
 
     public class GamerJoinedEventArgs : EventArgs

@@ -6,11 +6,10 @@ using Microsoft.Xna.Framework.GamerServices;
 namespace Microsoft.Xna.Framework.Net
 {
     /// <summary>
-    /// One gamer of a shared session as all consoles see it: id, ready flag and packet inbox.
+    /// One gamer of a shared session as all consoles see it: ready flag and packet inbox.
     /// </summary>
     class GamerEntry
     {
-        public byte Id;
         public string Gamertag;
         public bool IsReady;
         public bool HasLeft;
@@ -37,11 +36,6 @@ namespace Microsoft.Xna.Framework.Net
             this.entry = entry;
         }
 
-        public byte Id
-        {
-            get { return entry.Id; }
-        }
-
         public bool IsReady
         {
             get { return entry.IsReady; }
@@ -58,11 +52,6 @@ namespace Microsoft.Xna.Framework.Net
         public bool IsLocal
         {
             get { return entry.Home == session; }
-        }
-
-        public bool HasLeftSession
-        {
-            get { return entry.HasLeft; }
         }
 
         // No voice chat here.

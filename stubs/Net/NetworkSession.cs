@@ -57,7 +57,6 @@ namespace Microsoft.Xna.Framework.Net
         public NetworkSessionState State = NetworkSessionState.Lobby;
         public bool Ended;
         public GamerEntry Host;
-        public byte NextId;
         public readonly List<GamerEntry> Gamers = new List<GamerEntry>();
         public readonly List<NetworkSession> Consoles = new List<NetworkSession>();
 
@@ -71,7 +70,6 @@ namespace Microsoft.Xna.Framework.Net
     {
         readonly SharedSession shared;
         readonly List<NetworkGamer> allGamers = new List<NetworkGamer>();
-        readonly List<NetworkGamer> remoteGamers = new List<NetworkGamer>();
         readonly List<LocalNetworkGamer> localGamers = new List<LocalNetworkGamer>();
         readonly Dictionary<GamerEntry, NetworkGamer> views = new Dictionary<GamerEntry, NetworkGamer>();
         // Events waiting for the next Update, in the order things happened.
@@ -113,11 +111,6 @@ namespace Microsoft.Xna.Framework.Net
             get { return localGamers.AsReadOnly(); }
         }
 
-        public ReadOnlyCollection<NetworkGamer> RemoteGamers
-        {
-            get { return remoteGamers.AsReadOnly(); }
-        }
-
         public NetworkGamer Host
         {
             get { return shared.Host == null ? null : views[shared.Host]; }
@@ -136,11 +129,6 @@ namespace Microsoft.Xna.Framework.Net
         public NetworkSessionState SessionState
         {
             get { return ended ? NetworkSessionState.Ended : shared.State; }
-        }
-
-        public int MaxGamers
-        {
-            get { return shared.MaxGamers; }
         }
 
         public bool IsEveryoneReady
@@ -276,7 +264,6 @@ namespace Microsoft.Xna.Framework.Net
             lock (SharedSession.Sync)
             {
                 GamerEntry entry = new GamerEntry();
-                entry.Id = shared.NextId++;
                 entry.Gamertag = gamer.Gamertag;
                 entry.SignedInGamer = gamer;
                 entry.Home = this;
@@ -409,7 +396,6 @@ namespace Microsoft.Xna.Framework.Net
             else
             {
                 gamer = new NetworkGamer(this, entry);
-                remoteGamers.Add(gamer);
             }
             views[entry] = gamer;
             allGamers.Add(gamer);
@@ -426,7 +412,6 @@ namespace Microsoft.Xna.Framework.Net
         {
             NetworkGamer gamer = views[entry];
             allGamers.Remove(gamer);
-            remoteGamers.Remove(gamer);
             notices.Enqueue(delegate
             {
                 if (GamerLeft != null)

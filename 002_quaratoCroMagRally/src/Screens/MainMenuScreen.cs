@@ -176,7 +176,7 @@ namespace quarato.CroMagRally.Screens
             PlayerIndex playerIndex;
 
             // Pressing Y hands game control to whichever pad pressed it.
-            if (input.IsNewButtonPress(Buttons.Y, ControllingPlayer, out playerIndex))
+            if (input.IsNewButtonPress(Buttons.Y, null, out playerIndex))
             {
                 CroMagGame crmGame = (CroMagGame)C12Game.Game;
                 crmGame.ControllingPlayer =	new PlayerIndex?(playerIndex);

@@ -279,7 +279,7 @@ namespace quarato.CroMagRally.Screens
         {
             GlobalMembersAudio.OAL_PlaySound2D_Parms(SoundEffectNum.SND_BRIKXCLICK, 0.0f, 1.1f, 1.0f, false, true);
             CroMagGame game = (CroMagGame)ScreenManager.Game;
-            game.SetHeartBeatMode(CroMagGame.HeartBeatMode.MainMenu, false);
+            game.SetHeartBeatMode(CroMagGame.HeartBeatMode.SelectMode, false);
         }
 
         private void SelectNextTrack()

@@ -2,6 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using quarato.Zenrerix;
 using quarato.XNA;
 using quarato.XNA.ScreenManager;
@@ -127,6 +128,18 @@ namespace quarato.CroMagRally.Screens
             GlobalMembersMain.Difficulty = (Difficulty)(((int)GlobalMembersMain.Difficulty + 1) % 3);
             PlaySelectSound();
             SetMenuEntryText();
+        }
+
+        /// <summary>
+        /// Backspace goes back as on the options screen, where a held Escape quits the game.
+        /// </summary>
+        public override void HandleInput(InputState input, GameTime gameTime)
+        {
+            base.HandleInput(input, gameTime);
+
+            PlayerIndex playerIndex;
+            if (input.IsNewKeyPress(Keys.Back, ControllingPlayer, out playerIndex))
+                OnCancel(playerIndex);
         }
 
         public override void Draw(GameTime gameTime)
