@@ -75,25 +75,13 @@ namespace quarato.CroMagRally.Tests
         /// </summary>
         void InFullGame(Action body)
         {
-            FieldInfo[] fields = typeof(LIVESupport).GetFields(BindingFlags.Public | BindingFlags.Static);
-            object[] saved = new object[fields.Length];
-            for (int i = 0; i < fields.Length; i++)
-                saved[i] = fields[i].GetValue(null);
             byte[] file = File.Exists(LIVESupport.gDataFilePath) ? File.ReadAllBytes(LIVESupport.gDataFilePath) : null;
-            bool trial = fixture.Game.IsTrial;
-            Guide.SimulateTrialMode = false;
-            fixture.Game.IsTrial = false;
             try
             {
-                body();
+                Menus.FullGame(fixture, delegate { Menus.KeepingProgress(body); });
             }
             finally
             {
-                Guide.SimulateTrialMode = true;
-                fixture.Game.IsTrial = trial;
-                for (int i = 0; i < fields.Length; i++)
-                    if (!fields[i].IsLiteral && !fields[i].IsInitOnly)
-                        fields[i].SetValue(null, saved[i]);
                 if (file != null)
                     File.WriteAllBytes(LIVESupport.gDataFilePath, file);
                 else
