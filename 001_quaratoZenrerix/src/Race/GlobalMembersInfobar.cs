@@ -1,4 +1,4 @@
-// Racing-engine stand-in: the HUD as text (lap, place, time, start countdown) and a strip of the karts' places on the lap.
+// Racing-engine stand-in: the HUD as text (lap, place, time, start countdown).
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -87,21 +87,6 @@ namespace quarato.Zenrerix
             batch.DrawString(gInfobarFont, place, new Vector2(width - 40f - gInfobarFont.MeasureString(place).X, 30f), Color.Yellow);
             string time = (mode == NetworkMode.RACE) ? TimeText(GlobalMembersMain.gAccumulatedRaceTime) : TimeText(TimeSpan.FromSeconds(GlobalMembersMain.gBattleTimer));
             batch.DrawString(gInfobarFont, time, new Vector2(center.X - gInfobarFont.MeasureString(time).X / 2f, 30f), Color.White);
-
-            // the lap strip: where each kart is on its lap
-            if (GlobalMembersOGL_Support.gWhiteTexture != null)
-            {
-                Rectangle strip = new Rectangle(width / 8, height - 60, width * 3 / 4, 6);
-                batch.Draw(GlobalMembersOGL_Support.gWhiteTexture, strip, Color.Black * 0.6f);
-                for (int i = 0; i < GlobalMembersPlayer.gNumPlayersWhenGameStarted; i++)
-                {
-                    PlayerInfoType other = GlobalMembersPlayer.gPlayerInfo[i];
-                    float frac = other.raceComplete ? 1f : other.raceProgress - (float)Math.Floor(other.raceProgress);
-                    int x = strip.X + (int)(frac * strip.Width);
-                    batch.Draw(GlobalMembersOGL_Support.gWhiteTexture, new Rectangle(x - 5, strip.Y - 7, 10, 20),
-                        (i == playerNum) ? Color.Yellow : (other.isComputer ? Color.Gray : Color.LightGreen));
-                }
-            }
 
             // centre: the start countdown, the accelerate hint, the result
             string banner = null;
