@@ -157,6 +157,7 @@ namespace quarato.CroMagRally
                 quarato.XNA.Networking.NetworkErrorScreen errorScreen = new quarato.XNA.Networking.NetworkErrorScreen(exception);
                 CroMagGame game = C12Game.Game as CroMagGame;
                 game.SetHeartBeatMode(CroMagGame.HeartBeatMode.StartScreen, false);
+                screenManager.AddScreen(errorScreen, null);
             }
         }
         /// <summary>
@@ -178,6 +179,7 @@ namespace quarato.CroMagRally
                 quarato.XNA.Networking.NetworkErrorScreen errorScreen = new quarato.XNA.Networking.NetworkErrorScreen(exception);
                 CroMagGame game = C12Game.Game as CroMagGame;
                 game.SetHeartBeatMode(CroMagGame.HeartBeatMode.StartScreen, false);
+                screenManager.AddScreen(errorScreen, null);
             }
         }
         /// <summary>

@@ -235,7 +235,7 @@ namespace quarato.CroMagRally.Tests
         }
 
         [Fact]
-        public void HelpShowsOverTheMainMenuAndCloses()
+        public void HelpShowsOverTheMainMenuAndTheOptionsAndCloses()
         {
             MainMenuScreen menu = Menus.ToMainMenu(fixture);
             Menus.Choose(fixture, menu, Strings.help_upper);
@@ -244,6 +244,14 @@ namespace quarato.CroMagRally.Tests
 
             fixture.Press(Keys.Enter);
             Assert.Same(menu, fixture.WaitFor<MainMenuScreen>());
+
+            // the options screen opens the same help, and closing it returns there
+            Menus.Choose(fixture, Menus.ToMainMenu(fixture), Strings.settings);
+            OptionsScreen options = fixture.WaitFor<OptionsScreen>();
+            Menus.Choose(fixture, options, Strings.help_upper);
+            fixture.WaitFor<HelpScreen>();
+            fixture.Press(Keys.Enter);
+            Assert.Same(options, fixture.WaitFor<OptionsScreen>());
         }
 
         [Fact]

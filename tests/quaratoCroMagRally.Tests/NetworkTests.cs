@@ -454,6 +454,9 @@ namespace quarato.CroMagRally.Tests
         public void AnInviteThatCannotBeJoinedReturnsToTheTitle()
         {
             NetworkSessionComponent.InviteAccepted(fixture.ScreenManager, new InviteAcceptedEventArgs(Gamer.SignedInGamers[PlayerIndex.One]));
+            fixture.WaitFor<NetworkErrorScreen>();
+            Assert.Equal(CroMagGame.HeartBeatMode.StartScreen, fixture.Game.CurrentHeartBeatMode);
+            fixture.Press(Keys.Enter);
             fixture.WaitFor<PressStartScreen>();
             fixture.Game.SetHeartBeatMode(CroMagGame.HeartBeatMode.MainMenu);
             fixture.WaitFor<MainMenuScreen>();

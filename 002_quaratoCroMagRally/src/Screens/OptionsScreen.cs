@@ -197,6 +197,7 @@ namespace quarato.CroMagRally.Screens
         void HelpMenuEntrySelected(object sender, PlayerIndexEventArgs e)
         {
             GlobalMembersAudio.OAL_PlaySound2D_Parms(SoundEffectNum.SFX_UIForward, -0.5f, GlobalMembersRandom.RandomRange_Float(0.66f, 1.0f), 1.0f, false, true);
+            ScreenManager.AddScreen(new HelpScreen(), e.PlayerIndex);
         }
 
         /// <summary>
