@@ -218,14 +218,14 @@ namespace quarato.CroMagRally
         }
 
         /// <summary>
-        /// Runs when the crash box closes. It clears the flag before switching screens so the new
-        /// start screen gets updated and drawn.
+        /// Runs when the crash box closes, maybe on another thread. It clears the flag only after
+        /// switching screens, so Update and Draw resume on the new start screen, not the broken ones.
         /// </summary>
         protected void GetMBResult(IAsyncResult r)
         {
-            inCrashHandler = false;
             Guide.EndShowMessageBox(r);
             SetHeartBeatMode(HeartBeatMode.StartScreen, true);
+            inCrashHandler = false;
         }
 
         protected override void Draw(GameTime gameTime)

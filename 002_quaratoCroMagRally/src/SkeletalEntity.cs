@@ -36,7 +36,9 @@ namespace quarato.CroMagRally
         public virtual void Draw(GraphicsDevice device, Camera camera, DebugDraw debugDraw)
         {
             Matrix world = Matrix.CreateWorld(Position, Direction, Up);
-            DrawModel(camera, world, debugDraw);
+            // An entity without a Model draws nothing.
+            if (Model != null)
+                DrawModel(camera, world, debugDraw);
         }
 
         /// <summary>

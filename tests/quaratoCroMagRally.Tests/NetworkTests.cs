@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -306,8 +307,13 @@ namespace quarato.CroMagRally.Tests
                 Assert.Equal("Player2", GlobalMembersPlayer.gPlayerIDList[1]);
                 Assert.Equal(3, GlobalMembersPlayer.gLobbyInfo[1].vehicleType);
 
-                // the handshake: the host says go once the client is ready too
+                // the handshake: the host says go once the client is ready too; a ready from a
+                // gamer not in the player list marks nobody and keeps the session
                 fixture.Frames(200);
+                GlobalMembersPlayer.gPlayerIDList[1] = "Player3";
+                Send(gamer, new MultiplayerMessage { MsgType = MultiplayerMessage.MessageType.PlayerReady });
+                fixture.Frames(2);
+                GlobalMembersPlayer.gPlayerIDList[1] = "Player2";
                 Assert.False(GlobalMembersPlayer.gHostSaidGo);
                 Send(gamer, new MultiplayerMessage { MsgType = MultiplayerMessage.MessageType.PlayerReady });
                 fixture.Frames(2);
@@ -365,6 +371,10 @@ namespace quarato.CroMagRally.Tests
         {
             NetworkSession host = NetworkSession.Create(NetworkSessionType.SystemLink, new[] { Player2() }, 4, 0, null);
             LocalNetworkGamer gamer = host.LocalGamers[0];
+            // the data file was cut short: its boards cannot be read
+            byte[] file = File.Exists(LIVESupport.gDataFilePath) ? File.ReadAllBytes(LIVESupport.gDataFilePath) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(LIVESupport.gDataFilePath));
+            File.WriteAllBytes(LIVESupport.gDataFilePath, new byte[] { 1, 2, 3 });
             Begin();
             try
             {
@@ -401,6 +411,12 @@ namespace quarato.CroMagRally.Tests
                 LobbyScreen.PlayerSettingsMessage car = Receive<LobbyScreen.PlayerSettingsMessage>(gamer, MultiplayerMessage.MessageType.PlayerSettings);
                 Assert.Equal((VehicleNum)1, car.carNum);
                 Assert.Equal(CharacterNum.CHARACTER_GRAG, car.charNum);
+                // the unreadable boards still go out, empty
+                fixture.Frames(130);
+                LeaderboardMessage boards = Receive<LeaderboardMessage>(gamer, MultiplayerMessage.MessageType.Leaderboards);
+                Assert.NotNull(boards);
+                Assert.Equal(9, boards.leaderboards.Length);
+                Assert.All(boards.leaderboards, Assert.Empty);
 
                 // ready; the host's player list and start
                 fixture.Press(Keys.Enter);
@@ -447,6 +463,10 @@ namespace quarato.CroMagRally.Tests
             finally
             {
                 End(host);
+                if (file != null)
+                    File.WriteAllBytes(LIVESupport.gDataFilePath, file);
+                else
+                    File.Delete(LIVESupport.gDataFilePath);
             }
         }
 

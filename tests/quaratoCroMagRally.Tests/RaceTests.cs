@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using quarato.CroMagRally.Screens;
@@ -97,6 +98,8 @@ namespace quarato.CroMagRally.Tests
             Assert.Equal(17, tracks.Length);
             foreach (TrackNum track in tracks)
             {
+                // the race before frees what it loaded
+                Texture2D detail = GlobalMembersTerrain.TerrainDetailTexture;
                 GlobalMembersCheckpoints.gNumCheckpoints = 0;
                 LevelInfo.CurrentLevel = null;
                 fixture.Game.Settings.trackNum = track;
@@ -106,6 +109,7 @@ namespace quarato.CroMagRally.Tests
                 Assert.NotNull(LevelInfo.CurrentLevel);
                 Assert.NotNull(WorldObjectManager.LevelModel);
                 Assert.Equal(track, Main.gTrackNum);
+                Assert.True(detail.IsDisposed, track.ToString());
             }
         }
 
@@ -258,9 +262,12 @@ namespace quarato.CroMagRally.Tests
                 session.StartGame();
                 Main.gNetGameStarted = true;
                 Player.gNetworkSession = session;
+                Main.gMultiplayerMode = MultiplayerMode.Single;     // as a single-player race leaves it
                 game.SetHeartBeatMode(CroMagGame.HeartBeatMode.PlayGame);
                 fixture.WaitFor<MainGameScreen>();
                 Assert.True(Player.gHostSaidGo);
+                // each half's camera has half the screen's aspect
+                Assert.Equal(game.GraphicsDevice.Viewport.AspectRatio / 2f, GlobalMembersOGL_Support.gCurrentAspectRatio);
                 Assert.Equal(1, Player.LOCAL_PLAYER2);
                 Assert.False(Player.gPlayerInfo[1].isComputer);
 

@@ -284,14 +284,15 @@ namespace quarato.CroMagRally.Screens
         {
             try
             {
+                // Dispose the old list of sessions (if there is one)
+                if (availableSessions != null)
+                    availableSessions.Dispose();
+
                 // Get the search results
                 availableSessions = NetworkSession.EndFind(e.AsyncResult);
 
-                // An empty result keeps the old entries.
-                if (availableSessions.Count != 0)
-                {
-                    ListSessions(availableSessions);
-                }
+                // An empty result clears the old entries, so "No Games Found" shows.
+                ListSessions(availableSessions);
             }
             catch (Exception exception)
             {

@@ -141,6 +141,7 @@ namespace quarato.CroMagRally.Screens
 
 			C12Game game = C12Game.Game;
 
+			headerString.Clear();
 			headerString.AppendFormat("({0})", Strings.race);
 			
 			DrawBestTimeLeaderboard();
@@ -336,11 +337,11 @@ namespace quarato.CroMagRally.Screens
 			{
 				// leaderboardReader is only set after a read completes. The try block keeps a
 				// failed or early call here from escaping the click handler. In that case the
-				// buttons hidden above stay hidden.
+				// screen drops back to Idle, as a failed page turn does, and Update reads again.
 				leaderboardReader.BeginPageUp(LeaderboardPageUpCallback, gamer);
 			}
 			catch (Exception)
-			{ /* just dummy it */ }
+			{ gameState = GameState.Idle; }
 		}
 
 
@@ -372,7 +373,7 @@ namespace quarato.CroMagRally.Screens
 				leaderboardReader.BeginPageDown(LeaderboardPageDownCallback, gamer);
 			}
 			catch (Exception)
-			{ /* just dummy it */ }
+			{ gameState = GameState.Idle; }
 		}
 
 		//////////

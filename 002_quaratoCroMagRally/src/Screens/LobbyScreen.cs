@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -147,7 +148,9 @@ namespace quarato.CroMagRally.Screens {
                 leaderboards = new List<LIVESupport.LeaderboardEntry2>[9];
                 for (int i = 0; i < 9; i++) {
                     leaderboards[i] = new List<LIVESupport.LeaderboardEntry2>();
-                    LIVESupport.LoadLeaderboard(i, leaderboards[i]);
+                    // A board that cannot be read stays empty, so every slot holds a list for the
+                    // message and the writer.
+                    try { LIVESupport.LoadLeaderboard(i, leaderboards[i]); } catch (Exception) { }
                 }
 
                 // build a message.
@@ -180,7 +183,10 @@ namespace quarato.CroMagRally.Screens {
                             Guide.ShowSignIn(1, false);
                         }
                     } else {
-                        networkSession.AddLocalGamer(Gamer.SignedInGamers[playerIndex]);
+                        // A second player who backed out is still in the session: only a newcomer is added.
+                        if (!networkSession.LocalGamers.Any(localGamer => localGamer.SignedInGamer.PlayerIndex == playerIndex)) {
+                            networkSession.AddLocalGamer(Gamer.SignedInGamers[playerIndex]);
+                        }
                         croMagGame.SplitScreenPlayer2 = playerIndex;
 
                         GlobalMembersAudio.OAL_PlaySound2D_Parms(SoundEffectNum.MENU_MOVE_UP, 0, 1, 1, false, true);

@@ -286,10 +286,12 @@ namespace quarato.CroMagRally.Screens
 
 		void MainGameScreen_OnRemoved (object sender, EventArgs e)
 		{
-			// Handlers are removed only when a network mode is set. GameEnded stays subscribed.
-			if (Main.gNetworkMode != NetworkMode.None) {
+			// Handlers are removed only when a network mode is set and the session is still held
+			// (a receive failure drops it).
+			if (Main.gNetworkMode != NetworkMode.None && networkSession != null) {
 				networkSession.GamerLeft -= networkSession_GamerLeft;
 				networkSession.SessionEnded -= networkSession_SessionEnded;
+				networkSession.GameEnded -= networkSession_GameEnded;
 			}
 			Main.gPaused = false;
 			Audio.PauseSong();
@@ -346,6 +348,10 @@ namespace quarato.CroMagRally.Screens
 		public override void UnloadContent ()
 		{
 			base.UnloadContent();
+			content.Unload();
+			renderTarget1.Dispose();
+			renderTarget2.Dispose();
+			DebugTexture.Dispose();
 		}
 		
 		public static void LoadSkeletons(ContentManager content)
@@ -638,8 +644,8 @@ namespace quarato.CroMagRally.Screens
 				}
 				else if (Main.gNetworkMode != NetworkMode.None)
 				{
-					// release the session if we are hosting
-					if (this.networkSession.IsHost)
+					// release the session if we are hosting (and still hold it)
+					if (this.networkSession != null && this.networkSession.IsHost)
 					{
 						this.networkSession.EndGame();
 					}
@@ -811,12 +817,12 @@ namespace quarato.CroMagRally.Screens
 			// set a global variable for static quick access to the graphicsDevice
 			OGL_Support.graphicsDevice = ScreenManager.GraphicsDevice;
 			
-			SetupCameras();
-			
 			CroMagGame game = (CroMagGame)ScreenManager.Game;
 			Main.gGameMode = game.Settings.gameMode;
 			Main.gNetworkMode = game.Settings.networkMode;
 			Main.gMultiplayerMode = game.Settings.multiplayerMode;
+			// The cameras' aspect follows this race's multiplayer mode, so it is set up after it.
+			SetupCameras();
 			currentPlayer = Player.gLocalPlayerNum;
 			Main.PlayGame_Init ();
 			this.CopySettingsToZenrerixStructs();
@@ -1224,9 +1230,10 @@ namespace quarato.CroMagRally.Screens
 		// so the host knows when everyone is ready
 		private void SendPlayerReadyMessage()
 		{
-			// no reason to wait for "ready" in any single player mode
+			// no reason to wait for "ready" in any single player mode, nor without a session
 			if (Main.gMultiplayerMode == MultiplayerMode.Single ||
-				Main.gMultiplayerMode == MultiplayerMode.Split)
+				Main.gMultiplayerMode == MultiplayerMode.Split ||
+				networkSession == null)
 			{
 				return;
 			}
@@ -1299,9 +1306,13 @@ namespace quarato.CroMagRally.Screens
 						}
 						case MultiplayerMessage.MessageType.PlayerReady:
 						{
-							// PlayerIdFromGamertag can return -1 (see the GamerLeft handler), and
-							// that value is used directly as an array index here.
-							readyPlayers[(int)Player.PlayerIdFromGamertag(sender.Gamertag)] = true;
+							// PlayerIdFromGamertag returns -1 for a gamer not in the player list
+							// (see the GamerLeft handler); such a message marks nobody ready.
+							short readyPlayerId = Player.PlayerIdFromGamertag(sender.Gamertag);
+							if (readyPlayerId != -1)
+							{
+								readyPlayers[readyPlayerId] = true;
+							}
 							// Only the host counts readiness and sends HostSaidGo. Other machines
 							// only record who is ready and wait for the HostSaidGo message.
 							if (gamer.IsHost)

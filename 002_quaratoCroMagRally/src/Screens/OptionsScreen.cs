@@ -331,8 +331,8 @@ namespace quarato.CroMagRally.Screens
             float fps = GlobalMembersMisc.gFramesPerSecondFrac;
 
             theNode.Health -= fps;
-            // A bug is deleted here only when its Health is below zero and STATUS_BIT_KILLME is
-            // already set. If either condition is missing, it keeps moving.
+            // A bug is deleted here only when its Health is below zero and it is out of view
+            // (culled when last drawn). Until both hold, it keeps moving.
             if((theNode.Health < 0) && (theNode.StatusBits & StatusBits.STATUS_BIT_ISCULLED) != 0)
             {
                 GlobalMembersObjects.DeleteObject(theNode);
@@ -397,7 +397,7 @@ namespace quarato.CroMagRally.Screens
             for(ObjNode theNodePtr = GlobalMembersObjects.gFirstNodePtr; theNodePtr != null; theNodePtr = theNodePtr.NextNode)
             {
                 StatusBits statusBits = theNodePtr.StatusBits;
-                // Hidden, culled and KILLME nodes stay in the list but are not drawn.
+                // Hidden and culled nodes stay in the list but are not drawn.
                 const StatusBits UNNEEDED = StatusBits.STATUS_BIT_HIDDEN | StatusBits.STATUS_BIT_ISCULLED | StatusBits.STATUS_BIT_ISCULLED;
 
                 if((statusBits & UNNEEDED) == 0)

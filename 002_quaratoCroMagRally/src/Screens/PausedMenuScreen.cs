@@ -89,8 +89,8 @@ namespace quarato.CroMagRally.Screens
 
             // A gamepad that was connected has been unplugged.
             for (int i = 0; i < 4; ++i)
-                if (input.GamePadWasConnected[0])
-                    if (!input.CurrentGamePadStates[0].IsConnected)
+                if (input.GamePadWasConnected[i])
+                    if (!input.CurrentGamePadStates[i].IsConnected)
                         return;         // dont do the rest
             // The back button resumes the race, like selecting Resume, but without the selection
             // sound.

@@ -20,7 +20,7 @@ namespace quarato.CroMagRally.Screens
         /// </summary>
         static public TrackNum[] gRaceTrack2PlayerList = new TrackNum[15] { TrackNum.TRACK_NUM_DESERT, TrackNum.TRACK_NUM_DESERT, TrackNum.TRACK_NUM_DESERT, TrackNum.TRACK_NUM_DESERT, TrackNum.TRACK_NUM_JUNGLE, TrackNum.TRACK_NUM_JUNGLE, TrackNum.TRACK_NUM_JUNGLE, TrackNum.TRACK_NUM_ICE, TrackNum.TRACK_NUM_ICE, TrackNum.TRACK_NUM_CHINA, TrackNum.TRACK_NUM_CHINA, TrackNum.TRACK_NUM_EGYPT, TrackNum.TRACK_NUM_EGYPT, TrackNum.TRACK_NUM_EUROPE, TrackNum.TRACK_NUM_SCANDINAVIA };
         /// <summary>
-        /// Used when more than one multiplayer player is counted. RollerCoaster is listed twice, so
+        /// Used when more than two multiplayer players are counted. RollerCoaster is listed twice, so
         /// it is drawn 2 times in 9.
         /// </summary>
         static public TrackNum[] gRaceTrack34PlayerList = new TrackNum[9] { TrackNum.TRACK_NUM_DESERT, TrackNum.TRACK_NUM_JUNGLE, TrackNum.TRACK_NUM_ICE, TrackNum.TRACK_NUM_CRETE, TrackNum.TRACK_NUM_CHINA, TrackNum.TRACK_NUM_EGYPT, TrackNum.TRACK_NUM_EUROPE, TrackNum.TRACK_NUM_EUROPE, TrackNum.TRACK_NUM_SCANDINAVIA};
@@ -91,7 +91,7 @@ namespace quarato.CroMagRally.Screens
             {
                 // Each upper bound is the last index of its list (8 and 14). Changing a list's
                 // length means changing its bound too.
-                if (GlobalMembersMain.gMultiplayerCount > 1)
+                if (GlobalMembersMain.gMultiplayerCount > 2)
                 {
                     i = GlobalMembersRandom.RandomRange_Long(0, 8);
                     trackID = gRaceTrack34PlayerList[i];

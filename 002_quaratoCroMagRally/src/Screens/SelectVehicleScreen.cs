@@ -216,8 +216,7 @@ namespace quarato.CroMagRally.Screens
             {
                 GoToPrevMenu();
             }
-
-            if (input.IsNewButtonPress(Buttons.A, this.ControllingPlayer, out playerIndex) ||
+            else if (input.IsNewButtonPress(Buttons.A, this.ControllingPlayer, out playerIndex) ||
                 input.IsNewKeyPress(Keys.Enter, this.ControllingPlayer, out playerIndex) ||
                 input.IsNewKeyPress(Keys.Space, this.ControllingPlayer, out playerIndex))
             {
