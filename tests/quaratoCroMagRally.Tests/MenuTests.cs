@@ -113,6 +113,25 @@ namespace quarato.CroMagRally.Tests
                     fields[i].SetValue(null, saved[i]);
             }
         }
+
+        /// <summary>
+        /// Runs the action and then puts LIVESupport's data file back as it was.
+        /// </summary>
+        public static void KeepingDataFile(Action action)
+        {
+            byte[] file = File.Exists(LIVESupport.gDataFilePath) ? File.ReadAllBytes(LIVESupport.gDataFilePath) : null;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                if (file != null)
+                    File.WriteAllBytes(LIVESupport.gDataFilePath, file);
+                else
+                    File.Delete(LIVESupport.gDataFilePath);
+            }
+        }
     }
 
     [Collection("Game")]

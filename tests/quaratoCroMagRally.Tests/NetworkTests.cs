@@ -371,10 +371,6 @@ namespace quarato.CroMagRally.Tests
         {
             NetworkSession host = NetworkSession.Create(NetworkSessionType.SystemLink, new[] { Player2() }, 4, 0, null);
             LocalNetworkGamer gamer = host.LocalGamers[0];
-            // the data file was cut short: its boards cannot be read
-            byte[] file = File.Exists(LIVESupport.gDataFilePath) ? File.ReadAllBytes(LIVESupport.gDataFilePath) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(LIVESupport.gDataFilePath));
-            File.WriteAllBytes(LIVESupport.gDataFilePath, new byte[] { 1, 2, 3 });
             Begin();
             try
             {
@@ -386,8 +382,14 @@ namespace quarato.CroMagRally.Tests
                 fixture.Press(Keys.Enter);
                 CreateOrFindSessionScreen find = Searched();
                 Assert.Equal("Player2 (1/4)", Assert.Single(find.MenuEntries).Text);
-                fixture.Press(Keys.Enter);
-                fixture.WaitFor<LobbyScreen>();
+                Menus.KeepingDataFile(delegate
+                {
+                    // the data file was cut short: the lobby cannot read its boards
+                    Directory.CreateDirectory(Path.GetDirectoryName(LIVESupport.gDataFilePath));
+                    File.WriteAllBytes(LIVESupport.gDataFilePath, new byte[] { 1, 2, 3 });
+                    fixture.Press(Keys.Enter);
+                    fixture.WaitFor<LobbyScreen>();
+                });
                 Assert.False(GameSession().IsHost);
                 Assert.Equal(2, host.AllGamers.Count);
 
@@ -463,10 +465,6 @@ namespace quarato.CroMagRally.Tests
             finally
             {
                 End(host);
-                if (file != null)
-                    File.WriteAllBytes(LIVESupport.gDataFilePath, file);
-                else
-                    File.Delete(LIVESupport.gDataFilePath);
             }
         }
 

@@ -76,18 +76,7 @@ namespace quarato.CroMagRally.Tests
         /// </summary>
         void InFullGame(Action body)
         {
-            byte[] file = File.Exists(LIVESupport.gDataFilePath) ? File.ReadAllBytes(LIVESupport.gDataFilePath) : null;
-            try
-            {
-                Menus.FullGame(fixture, delegate { Menus.KeepingProgress(body); });
-            }
-            finally
-            {
-                if (file != null)
-                    File.WriteAllBytes(LIVESupport.gDataFilePath, file);
-                else
-                    File.Delete(LIVESupport.gDataFilePath);
-            }
+            Menus.KeepingDataFile(delegate { Menus.FullGame(fixture, delegate { Menus.KeepingProgress(body); }); });
         }
 
         [Fact]
