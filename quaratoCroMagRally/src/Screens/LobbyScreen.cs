@@ -67,7 +67,7 @@ namespace quarato.CroMagRally.Screens {
         int player2SelectedItem = 4;
 
         // Various strings of text that get covered in the GameInfo...
-        string s;
+        string headerText;
         Vector2 textSize;
         Vector2 textPosition;
 
@@ -107,28 +107,28 @@ namespace quarato.CroMagRally.Screens {
         /// </summary>
         public override void LoadContent() {
             base.LoadContent();
-            ContentManager backup = ScreenManager.Game.Content;
+            ContentManager content = ScreenManager.Game.Content;
 
-            backgroundTexture = backup.Load<Texture2D>("Screens\\LobbyBG");
+            backgroundTexture = content.Load<Texture2D>("Screens\\LobbyBG");
 
             screenRect = new Rectangle(0, 0, this.ScreenManager.GraphicsDevice.Viewport.Width, this.ScreenManager.GraphicsDevice.Viewport.Height);
 
             // Load the icons and text font used to display the gamertags.
-            isReadyTexture = backup.Load<Texture2D>("chat_ready");
+            isReadyTexture = content.Load<Texture2D>("chat_ready");
 
-            hasVoiceTexture = backup.Load<Texture2D>("chat_able");
-            isTalkingTexture = backup.Load<Texture2D>("chat_talking");
-            voiceMutedTexture = backup.Load<Texture2D>("chat_mute");
+            hasVoiceTexture = content.Load<Texture2D>("chat_able");
+            isTalkingTexture = content.Load<Texture2D>("chat_talking");
+            voiceMutedTexture = content.Load<Texture2D>("chat_mute");
 
-            headerFont = backup.Load<SpriteFont>("Font/Lucy");
+            headerFont = content.Load<SpriteFont>("Font/Lucy");
 
-            s = "MULTIPLAYER LOBBY";
-            textSize = headerFont.MeasureString(s);
+            headerText = "MULTIPLAYER LOBBY";
+            textSize = headerFont.MeasureString(headerText);
             textPosition = GlobalMembersMain.gPaneBase + (GlobalMembersMain.gPaneSize - textSize) / 2;
             textPosition.Y = GlobalMembersMain.gPaneBase.Y + 20;
 
-            for (int i = 0; i < 10; i++) {
-                arrVehicleTexture[i] = backup.Load<Texture2D>("Screens\\VehicleSelect\\" + vehicleImageName[i]);
+            for (int i = 0; i < arrVehicleTexture.Length; i++) {
+                arrVehicleTexture[i] = content.Load<Texture2D>("Screens\\VehicleSelect\\" + vehicleImageName[i]);
             }
 
             // Depending on whether this is the host or not, set the default selected item accordingly.
@@ -145,8 +145,8 @@ namespace quarato.CroMagRally.Screens {
 
             // Start off leaderboards.
             try {
-                leaderboards = new List<LIVESupport.LeaderboardEntry2>[9];
-                for (int i = 0; i < 9; i++) {
+                leaderboards = new List<LIVESupport.LeaderboardEntry2>[C12Game.NUM_SAVEABLETRACKS];
+                for (int i = 0; i < C12Game.NUM_SAVEABLETRACKS; i++) {
                     leaderboards[i] = new List<LIVESupport.LeaderboardEntry2>();
                     // A board that cannot be read stays empty, so every slot holds a list for the
                     // message and the writer.
@@ -491,7 +491,7 @@ namespace quarato.CroMagRally.Screens {
 
             spriteBatch.Draw(backgroundTexture, screenRect, color);
 
-            spriteBatch.DrawString(headerFont, s, textPosition, Color.Tan * TransitionAlpha);
+            spriteBatch.DrawString(headerFont, headerText, textPosition, Color.Tan * TransitionAlpha);
 
 
             //Draw Modes
