@@ -28,7 +28,7 @@ namespace quarato.CroMagRally.Screens
 
         SpriteFont headerFont;
         SpriteFont noGamesFont;
-        String s;
+        String headerText;
         Vector2 textSize;
         Vector2 textPosition;
 
@@ -83,12 +83,10 @@ namespace quarato.CroMagRally.Screens
             headerFont = content.Load<SpriteFont>("Font/Lucy");
             noGamesFont = content.Load<SpriteFont>("Font/MenuHeader");
             // Every session type other than SystemLink is labelled as Xbox Live here.
-            s = string.Format("FIND SESSIONS ({0})", sessionType == NetworkSessionType.SystemLink ? "SYSTEM LINK" : "XBOX LIVE");
-            textSize = headerFont.MeasureString(s);
+            headerText = string.Format("FIND SESSIONS ({0})", sessionType == NetworkSessionType.SystemLink ? "SYSTEM LINK" : "XBOX LIVE");
+            textSize = headerFont.MeasureString(headerText);
             textPosition = GlobalMembersMain.gPaneBase + (GlobalMembersMain.gPaneSize - textSize) / 2;
             textPosition.Y = GlobalMembersMain.gPaneBase.Y + 20;
-
-            CroMagGame game = (CroMagGame)C12Game.Game;
         }
 
 
@@ -137,7 +135,7 @@ namespace quarato.CroMagRally.Screens
 
             spriteBatch.Draw(backgroundTexture, Vector2.Zero, renderColor);
 
-            spriteBatch.DrawString(headerFont, s, textPosition, Color.Tan * TransitionAlpha);
+            spriteBatch.DrawString(headerFont, headerText, textPosition, Color.Tan * TransitionAlpha);
 
             if (MenuEntries.Count == 0)
             {
