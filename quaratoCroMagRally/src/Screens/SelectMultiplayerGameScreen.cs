@@ -104,7 +104,7 @@ namespace quarato.CroMagRally.Screens
             }
             while (trackID == GlobalMembersMain.gMostRecentTrack); // try again to avoid trackID == gMostRecentTrack
 
-            g.Settings.trackNum = (TrackNum)trackID;
+            g.Settings.trackNum = trackID;
             if (g.Settings.multiplayerMode == MultiplayerMode.Single)
             {
                 g.Settings.numPlayersAtStart = 2;
@@ -160,7 +160,7 @@ namespace quarato.CroMagRally.Screens
             }
             while (trackNum == GlobalMembersMain.gMostRecentTrack); // try again to avoid trackID == gMostRecentTrack
 
-            g.Settings.trackNum = (TrackNum)trackNum;
+            g.Settings.trackNum = trackNum;
             if (g.Settings.multiplayerMode == MultiplayerMode.Single)
             {
                 g.Settings.numPlayersAtStart = 2;
