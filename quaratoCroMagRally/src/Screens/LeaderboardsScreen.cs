@@ -139,8 +139,6 @@ namespace quarato.CroMagRally.Screens
 			ScreenManager.SpriteBatch.Begin();
 			ScreenManager.SpriteBatch.Draw(backgroundTexture, fullscreen, backgroundColor);
 
-			C12Game game = C12Game.Game;
-
 			headerString.Clear();
 			headerString.AppendFormat("({0})", Strings.race);
 			
@@ -151,8 +149,6 @@ namespace quarato.CroMagRally.Screens
 			// currentTrack must be a valid index into gTrackNames, which the wrap-around in
 			// HandleInput keeps true.
 			ScreenManager.SpriteBatch.DrawString(titleFont, string.Format("High Scores ({0})", GlobalMembersInfobar.gTrackNames[currentTrack]), p, backgroundColor);
-			Rectangle left = new Rectangle((int)p.X, (int)p.Y + 90, 54, 23);
-			Rectangle right = new Rectangle(940, (int)p.Y + 90, 54, 23);
 
 			ScreenManager.SpriteBatch.End();
 
@@ -193,8 +189,8 @@ namespace quarato.CroMagRally.Screens
 				// A row is highlighted only when a gamer is signed in at the controlling player's
 				// index and their gamertag exactly matches the entry name. If no gamer is signed
 				// in there, every row is drawn white.
-				bool fromThisvar = Gamer.SignedInGamers[(PlayerIndex)ControllingPlayer] != null && name == Gamer.SignedInGamers[(PlayerIndex)ControllingPlayer].Gamertag;
-				Color color = fromThisvar ? Color.Yellow * TransitionAlpha : Color.White * TransitionAlpha;
+				bool isOwnEntry = Gamer.SignedInGamers[(PlayerIndex)ControllingPlayer] != null && name == Gamer.SignedInGamers[(PlayerIndex)ControllingPlayer].Gamertag;
+				Color color = isOwnEntry ? Color.Yellow * TransitionAlpha : Color.White * TransitionAlpha;
 
 				// Draw the gamertag
 				spriteBatch.DrawString(detailFont, name, position, color);
