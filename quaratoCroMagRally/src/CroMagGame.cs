@@ -99,7 +99,7 @@ namespace quarato.CroMagRally
         {
             Game.IsTrial = Guide.IsTrialMode;
 
-            screenManager = new ScreenManager((Game)this);
+            screenManager = new ScreenManager(this);
             Components.Add(screenManager);
             
             safeAreaOverlay = null;
@@ -158,9 +158,8 @@ namespace quarato.CroMagRally
         {
             base.LoadContent();
 
-            // The count of 69 must match the number of entries in gSoundFiles and the size of
-            // gSoundEffects, or loading runs past the end of an array.
-            for (int i = 0; i < 69; i++)
+            // gSoundEffects must be at least as long as gSoundFiles, or loading runs past its end.
+            for (int i = 0; i < GlobalMembersAudio.gSoundFiles.Length; i++)
             {
                 GlobalMembersAudio.gSoundEffects[i] = screenManager.Game.Content.Load<SoundEffect>("Sounds\\" + GlobalMembersAudio.gSoundFiles[i]);
             }

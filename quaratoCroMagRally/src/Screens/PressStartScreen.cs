@@ -151,7 +151,6 @@ namespace quarato.CroMagRally.Screens
             if (input.IsNewButtonPress(Buttons.Back, null, out index) || input.IsNewButtonPress(Buttons.B, null, out index))
             {
 
-                CroMagGame game = (CroMagGame)(C12Game.Game);
                 // Only a trial player able to buy is offered the game; anyone else leaves at once.
                 if (C12Game.Game.IsTrial && C12Game.CanBuyGame(index))
                 {
@@ -235,25 +234,23 @@ namespace quarato.CroMagRally.Screens
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 
             // The logo is centred on the screen by drawing it about the centre of its own bounds.
-            Vector2 @out = new Vector2(screenRect.Center.X, screenRect.Center.Y);
+            Vector2 center = new Vector2(screenRect.Center.X, screenRect.Center.Y);
 
             Vector2 origin;
 
-            Rectangle rect = logoTexture.Bounds;
-            origin = new Vector2(rect.Center.X, logoTexture.Bounds.Center.Y);
+            origin = new Vector2(logoTexture.Bounds.Center.X, logoTexture.Bounds.Center.Y);
 
             spriteBatch.Begin();
             spriteBatch.Draw(backgroundTexture, screenRect, renderColor);
-            spriteBatch.Draw(logoTexture, @out, null, renderColor, 0.0f, origin, logoScale, SpriteEffects.None, 0.1f);
+            spriteBatch.Draw(logoTexture, center, null, renderColor, 0.0f, origin, logoScale, SpriteEffects.None, 0.1f);
 
             if (showExtreme)
             {
-                Vector2 ou2 = @out;
+                Vector2 extremePosition = center;
                 // The second logo sits 85 pixels under the screen centre.
-                ou2.Y += 85.0f;
-                Rectangle rect2 = extremeTexture.Bounds;
-                origin = new Vector2(rect2.Center.X, extremeTexture.Bounds.Center.Y);
-                spriteBatch.Draw(extremeTexture, ou2, null, renderColor, 0.0f, origin, 1.0f, SpriteEffects.None, 0.05f);
+                extremePosition.Y += 85.0f;
+                origin = new Vector2(extremeTexture.Bounds.Center.X, extremeTexture.Bounds.Center.Y);
+                spriteBatch.Draw(extremeTexture, extremePosition, null, renderColor, 0.0f, origin, 1.0f, SpriteEffects.None, 0.05f);
             }
             spriteBatch.End();
 
