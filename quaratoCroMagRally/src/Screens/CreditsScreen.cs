@@ -137,8 +137,6 @@ namespace quarato.CroMagRally.Screens
 
 	    void GoToOptionsMenu()
 	    {
-		    CroMagGame myGame = (CroMagGame)C12Game.Game;
-
 		    GlobalMembersAudio.OAL_PlaySound2D_Parms(SoundEffectNum.CONFIRM_SELECTION, 0.0f, 1.1f, 1.0f, false, true);
 
 		    LoadingScreen.Load(ScreenManager, false, ControllingPlayer,
@@ -215,8 +213,8 @@ namespace quarato.CroMagRally.Screens
 		    // alloc new node
 		    float rot = ((float)rand.NextDouble() * MathHelper.TwoPi);
 
-		    // Must match the SCARAB skeleton loaded in LoadContent.
-		    GlobalMembersObjects.gNewObjectDefinition.type		= 4; //SCARAB;
+		    // Must match the skeleton loaded in LoadContent.
+		    GlobalMembersObjects.gNewObjectDefinition.type		= (int)SkeletonType.SKELETON_BUG;
 		    GlobalMembersObjects.gNewObjectDefinition.animNum	= 0;
 		    GlobalMembersObjects.gNewObjectDefinition.coord.X	= (float)Math.Sin(rot) * 400.0f;
 		    GlobalMembersObjects.gNewObjectDefinition.coord.Z	= (float)Math.Cos(rot) * 400.0f;
@@ -349,7 +347,7 @@ namespace quarato.CroMagRally.Screens
 
 			    // Alpha 0 in the node's color filter means fully transparent, so the object is
 			    // skipped before any matrix work.
-			    GlobalMembersMetaObjects.gGlobalTransparency = (float)theNode.ColorFilter.A / 255.0f;
+			    GlobalMembersMetaObjects.gGlobalTransparency = theNode.ColorFilter.A / 255.0f;
 			    if (GlobalMembersMetaObjects.gGlobalTransparency <= 0.0f)
 				    continue;
 
@@ -442,12 +440,12 @@ namespace quarato.CroMagRally.Screens
 
                         ScreenManager.SpriteBatch.Begin();
 					    // draw it
-					    Vector2 origin = new Vector2(theNode.Coord.X, theNode.Coord.Y);
+					    Vector2 position = new Vector2(theNode.Coord.X, theNode.Coord.Y);
 					    Vector2 rotOrigin = new Vector2((float)(theNode.SpriteMO.material.Width / 2), (float)(theNode.SpriteMO.material.Height / 2));
 
 					    Rectangle rect = new Rectangle(0, 0, theNode.SpriteMO.material.Width, theNode.SpriteMO.material.Height);
 
-					    ScreenManager.SpriteBatch.Draw(theNode.SpriteMO.material, origin, rect, tintColor, theNode.Rot.Z, rotOrigin, 1.0f, SpriteEffects.None, 0.0f);
+					    ScreenManager.SpriteBatch.Draw(theNode.SpriteMO.material, position, rect, tintColor, theNode.Rot.Z, rotOrigin, 1.0f, SpriteEffects.None, 0.0f);
 
                         ScreenManager.SpriteBatch.End();
 					    GlobalMembersOGL_Support.OGL_PopState(graphicsDevice);

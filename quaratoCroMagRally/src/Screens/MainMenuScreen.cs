@@ -152,8 +152,6 @@ namespace quarato.CroMagRally.Screens
             // type.
             GlobalMembersSkeletonObj.LoadASkeleton(content, SkeletonType.SKELETON_BUG);
 
-            Viewport vp = ScreenManager.GraphicsDevice.Viewport;
-
             if (restartThemeSong == true)
                 GlobalMembersAudio.CheckPlaySong(ScreenManager.Game.Content, SongNum.SONG_CAVEMANTHEME1, true);
         }
@@ -419,10 +417,10 @@ namespace quarato.CroMagRally.Screens
             // heading. For example, angle 0 gives X = 0 and Z = 500.
             float angle = (float)(rand.NextDouble() * 2.0 * Math.PI);
 
-            GlobalMembersObjects.gNewObjectDefinition.type = 4;
+            GlobalMembersObjects.gNewObjectDefinition.type = (int)SkeletonType.SKELETON_BUG;
             GlobalMembersObjects.gNewObjectDefinition.animNum = 0;
-            GlobalMembersObjects.gNewObjectDefinition.coord.X = (float)(Math.Sin((double)angle) * 500.0);
-            GlobalMembersObjects.gNewObjectDefinition.coord.Z = (float)(Math.Cos((double)angle) * 500.0);
+            GlobalMembersObjects.gNewObjectDefinition.coord.X = (float)(Math.Sin(angle) * 500.0);
+            GlobalMembersObjects.gNewObjectDefinition.coord.Z = (float)(Math.Cos(angle) * 500.0);
             GlobalMembersObjects.gNewObjectDefinition.coord.Y = 0f;
             GlobalMembersObjects.gNewObjectDefinition.flags = 0;
             GlobalMembersObjects.gNewObjectDefinition.slot = (short)(GlobalMembersObjects.SPRITE_SLOT + 10);
@@ -465,8 +463,8 @@ namespace quarato.CroMagRally.Screens
             float f = theNode.Rot.Y;
             // Moves at 90 units per second, scaled by the frame fraction so speed does not depend
             // on frame rate.
-            GlobalMembersObjects.gCoord.X -= (float)(Math.Sin((double)f) * (double)(90f * fps));
-            GlobalMembersObjects.gCoord.Z -= (float)(Math.Cos((double)f) * (double)(90f * fps));
+            GlobalMembersObjects.gCoord.X -= (float)(Math.Sin(f) * (90f * fps));
+            GlobalMembersObjects.gCoord.Z -= (float)(Math.Cos(f) * (90f * fps));
             GlobalMembersObjects.UpdateObject(ref theNode);
         }
 
@@ -487,39 +485,39 @@ namespace quarato.CroMagRally.Screens
 
             // These matrices are stored globally because CullTestAllObjects and the custom draw
             // functions read them. They must be set before culling.
-            Matrix transform2 = Matrix.CreateLookAt(viewDef.camera.from, viewDef.camera.to, viewDef.camera.up);
-            Matrix transform3 = Matrix.CreatePerspectiveFieldOfView(viewDef.camera.fov, ScreenManager.GraphicsDevice.Viewport.AspectRatio, viewDef.camera.hither, viewDef.camera.yon);
-            GlobalMembersOGL_Support.gLocalToViewMatrix = transform2;
-            GlobalMembersOGL_Support.gViewToFrustumMatrix = transform3;
-            GlobalMembersOGL_Support.gLocalToFrustumMatrix = transform2 * transform3;
+            Matrix viewMatrix = Matrix.CreateLookAt(viewDef.camera.from, viewDef.camera.to, viewDef.camera.up);
+            Matrix projectionMatrix = Matrix.CreatePerspectiveFieldOfView(viewDef.camera.fov, ScreenManager.GraphicsDevice.Viewport.AspectRatio, viewDef.camera.hither, viewDef.camera.yon);
+            GlobalMembersOGL_Support.gLocalToViewMatrix = viewMatrix;
+            GlobalMembersOGL_Support.gViewToFrustumMatrix = projectionMatrix;
+            GlobalMembersOGL_Support.gLocalToFrustumMatrix = viewMatrix * projectionMatrix;
             GlobalMembersObjects2.CullTestAllObjects();
 
-            ObjNode pFirstNode = GlobalMembersObjects.gFirstNodePtr;
-            if (pFirstNode == null)
+            ObjNode theNode = GlobalMembersObjects.gFirstNodePtr;
+            if (theNode == null)
             {
                 return;
             }
 
             do
             {
-                StatusBits statusBits = pFirstNode.StatusBits;
+                StatusBits statusBits = theNode.StatusBits;
                 // Hidden or culled nodes are skipped entirely.
                 if ((statusBits & (StatusBits.STATUS_BIT_HIDDEN | StatusBits.STATUS_BIT_ISCULLED)) == 0)
                 {
                     // The colour filter's alpha is mapped to 0..1. For example, A = 128 gives
                     // about 0.5, and zero alpha hides the node.
-                    GlobalMembersMetaObjects.gGlobalTransparency = (float)(pFirstNode.ColorFilter.A / 255f);
+                    GlobalMembersMetaObjects.gGlobalTransparency = theNode.ColorFilter.A / 255f;
                     bool isVisible = !(GlobalMembersMetaObjects.gGlobalTransparency <= 0f);
                     if (isVisible)
                     {
-                        GlobalMembersMetaObjects.gGlobalColorFilter.R = pFirstNode.ColorFilter.R;
-                        GlobalMembersMetaObjects.gGlobalColorFilter.G = pFirstNode.ColorFilter.G;
-                        GlobalMembersMetaObjects.gGlobalColorFilter.B = pFirstNode.ColorFilter.B;
+                        GlobalMembersMetaObjects.gGlobalColorFilter.R = theNode.ColorFilter.R;
+                        GlobalMembersMetaObjects.gGlobalColorFilter.G = theNode.ColorFilter.G;
+                        GlobalMembersMetaObjects.gGlobalColorFilter.B = theNode.ColorFilter.B;
                         // Auto-fade applies only when a fade start distance is set and the node
                         // opts in. Transparency then drops linearly beyond that distance.
                         if (GlobalMembersObjects.gAutoFadeStartDist != 0f && ((int)(statusBits & StatusBits.STATUS_BIT_AUTOFADE)) != 0)
                         {
-                            float quickDistance = GlobalMembers3DMath.CalcQuickDistance(viewDef.camera.from.X, viewDef.camera.from.Z, pFirstNode.Coord.X, pFirstNode.Coord.Z);
+                            float quickDistance = GlobalMembers3DMath.CalcQuickDistance(viewDef.camera.from.X, viewDef.camera.from.Z, theNode.Coord.X, theNode.Coord.Z);
                             if (quickDistance >= GlobalMembersObjects.gAutoFadeStartDist)
                             {
                                 quickDistance -= GlobalMembersObjects.gAutoFadeStartDist;
@@ -540,15 +538,15 @@ namespace quarato.CroMagRally.Screens
                         // Nodes with STATUS_BIT_KEEPBACKFACES are drawn as billboards turned
                         // toward the camera around Y. All other nodes use scale, then X, Y, Z
                         // rotation, then translation.
-                        Matrix world = ((int)(pFirstNode.StatusBits & StatusBits.STATUS_BIT_KEEPBACKFACES) != 0) ? Matrix.CreateConstrainedBillboard(pFirstNode.Coord, viewDef.camera.from, Vector3.UnitY, viewDef.camera.to, null) : Matrix.CreateScale(pFirstNode.Scale) * Matrix.CreateRotationX(pFirstNode.Rot.X) * Matrix.CreateRotationY(pFirstNode.Rot.Y) * Matrix.CreateRotationZ(pFirstNode.Rot.Z) * Matrix.CreateWorld(pFirstNode.Coord, -Vector3.UnitZ, Vector3.Up);
-                        switch (pFirstNode.Genre)
+                        Matrix world = ((int)(theNode.StatusBits & StatusBits.STATUS_BIT_KEEPBACKFACES) != 0) ? Matrix.CreateConstrainedBillboard(theNode.Coord, viewDef.camera.from, Vector3.UnitY, viewDef.camera.to, null) : Matrix.CreateScale(theNode.Scale) * Matrix.CreateRotationX(theNode.Rot.X) * Matrix.CreateRotationY(theNode.Rot.Y) * Matrix.CreateRotationZ(theNode.Rot.Z) * Matrix.CreateWorld(theNode.Coord, -Vector3.UnitZ, Vector3.Up);
+                        switch (theNode.Genre)
                         {
                             case Genre.GENRE_SKELETON:
                                 // The skin transforms must be refreshed for this node before its
                                 // effects are filled in, because skinTransforms is a shared array.
-                                GlobalMembersBones.UpdateSkinnedGeometry(ref pFirstNode);
+                                GlobalMembersBones.UpdateSkinnedGeometry(ref theNode);
                                 {
-                                    Model skinnedModel = GlobalMembersSkeletonObj.gSkeletonModels[pFirstNode.Type];
+                                    Model skinnedModel = GlobalMembersSkeletonObj.gSkeletonModels[theNode.Type];
                                     Matrix[] skinTransforms = GlobalMembersSkeletonJoints.skinTransforms;
                                     foreach (ModelMesh modelMesh in skinnedModel.Meshes)
                                     {
@@ -559,8 +557,8 @@ namespace quarato.CroMagRally.Screens
                                             skinnedEffect.Alpha = this.TransitionAlpha;
                                             skinnedEffect.World = world;
                                             skinnedEffect.SetBoneTransforms(skinTransforms);
-                                            skinnedEffect.View = transform2;
-                                            skinnedEffect.Projection = transform3;
+                                            skinnedEffect.View = viewMatrix;
+                                            skinnedEffect.Projection = projectionMatrix;
                                             skinnedEffect.EnableDefaultLighting();
                                             skinnedEffect.AmbientLightColor = new Vector3(0.1f, 0.1f, 0.1f);
                                             skinnedEffect.SpecularColor = Vector3.Zero;
@@ -570,42 +568,42 @@ namespace quarato.CroMagRally.Screens
                                 }
                                 break;
                             case Genre.GENRE_SPRITE:
-                                if (pFirstNode.SpriteMO == null)
+                                if (theNode.SpriteMO == null)
                                 {
                                     break;
                                 }
                                 // SpriteBatch changes device state, so sprites are wrapped in a
                                 // push/pop to keep the next 3D object's state intact.
                                 GlobalMembersOGL_Support.OGL_PushState(graphicsDevice);
-                                pFirstNode.SpriteMO.coord = pFirstNode.Coord;
-                                pFirstNode.SpriteMO.scaleX = pFirstNode.Scale.X;
-                                pFirstNode.SpriteMO.scaleY = pFirstNode.Scale.Y;
-                                pFirstNode.SpriteMO.rot = pFirstNode.Rot.Z;
+                                theNode.SpriteMO.coord = theNode.Coord;
+                                theNode.SpriteMO.scaleX = theNode.Scale.X;
+                                theNode.SpriteMO.scaleY = theNode.Scale.Y;
+                                theNode.SpriteMO.rot = theNode.Rot.Z;
                                 this.ScreenManager.SpriteBatch.Begin();
-                                Vector2 position = new Vector2(pFirstNode.Coord.X, pFirstNode.Coord.Y);
-                                Vector2 origin = new Vector2((float)(pFirstNode.SpriteMO.material.Width / 2), (float)(pFirstNode.SpriteMO.material.Height / 2));
-                                Rectangle value = new Rectangle(0, 0, pFirstNode.SpriteMO.material.Width, pFirstNode.SpriteMO.material.Height);
-                                this.ScreenManager.SpriteBatch.Draw(pFirstNode.SpriteMO.material, position, new Rectangle?(value), color, pFirstNode.Rot.Z, origin, pFirstNode.Scale.X, SpriteEffects.None, 0f);
+                                Vector2 position = new Vector2(theNode.Coord.X, theNode.Coord.Y);
+                                Vector2 origin = new Vector2((float)(theNode.SpriteMO.material.Width / 2), (float)(theNode.SpriteMO.material.Height / 2));
+                                Rectangle source = new Rectangle(0, 0, theNode.SpriteMO.material.Width, theNode.SpriteMO.material.Height);
+                                this.ScreenManager.SpriteBatch.Draw(theNode.SpriteMO.material, position, source, color, theNode.Rot.Z, origin, theNode.Scale.X, SpriteEffects.None, 0f);
                                 this.ScreenManager.SpriteBatch.End();
                                 GlobalMembersOGL_Support.OGL_PopState(graphicsDevice);
                                 break;
                             case Genre.GENRE_CUSTOM:
-                                pFirstNode.CustomDrawFunction(pFirstNode, world, transform2, transform3);
+                                theNode.CustomDrawFunction(theNode, world, viewMatrix, projectionMatrix);
                                 break;
                             case Genre.GENRE_METAOBJECT:
-                                pFirstNode.CustomDrawFunction(pFirstNode, world, transform2, transform3);
+                                theNode.CustomDrawFunction(theNode, world, viewMatrix, projectionMatrix);
                                 break;
                             case Genre.GENRE_NORMAL:
                             default:
-                                WorldObject.DoDraw(pFirstNode, transform2, transform3, viewDef.camera.from, viewDef.camera.to);
+                                WorldObject.DoDraw(theNode, viewMatrix, projectionMatrix, viewDef.camera.from, viewDef.camera.to);
                                 break;
                         }
                     }
                 }
                 // Walks the whole object list. The loop ends when a node has no next node.
-                pFirstNode = pFirstNode.NextNode;
+                theNode = theNode.NextNode;
             }
-            while (pFirstNode != null);
+            while (theNode != null);
         }
 
         #endregion

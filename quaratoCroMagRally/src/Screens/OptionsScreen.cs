@@ -102,8 +102,8 @@ namespace quarato.CroMagRally.Screens
 
             // gNewObjectDefinition is a shared global whose fields persist between uses, so every
             // field the logo needs is set here. MakeNewBug writes over most of them and leaves
-            // group at 0.
-            GlobalMembersObjects.gNewObjectDefinition.group = 0;
+            // group at GROUP_BASIC.
+            GlobalMembersObjects.gNewObjectDefinition.group = GlobalMembersObjects.GROUP_BASIC;
             GlobalMembersObjects.gNewObjectDefinition.type = (int)MetaObjectType.OBJECT_Logo;
             // Sprite coordinates are screen pixels, because DrawObjects draws sprites with
             // SpriteBatch at Coord X and Y. This places the logo centred horizontally, 90 px from
@@ -448,21 +448,21 @@ namespace quarato.CroMagRally.Screens
                                     * Matrix.CreateRotationY(theNodePtr.Rot.Y) * Matrix.CreateRotationZ(theNodePtr.Rot.Z) * Matrix.CreateWorld(theNodePtr.Coord, -Vector3.UnitZ, Vector3.Up))
                             : Matrix.CreateConstrainedBillboard(theNodePtr.Coord, viewDef.camera.from, Vector3.UnitY, viewDef.camera.to, null);
 
-                        switch((Genre)theNodePtr.Genre)
+                        switch(theNodePtr.Genre)
                         {
                         case Genre.GENRE_SKELETON:
                             GlobalMembersBones.UpdateSkinnedGeometry(ref theNodePtr);
 
-                            Model helmutModel = GlobalMembersSkeletonObj.gSkeletonModels[theNodePtr.Type];
+                            Model model = GlobalMembersSkeletonObj.gSkeletonModels[theNodePtr.Type];
 
                             // These transforms are read right after UpdateSkinnedGeometry runs for
                             // this same node, so keep the two together.
-                            Matrix[] helmutTransforms = GlobalMembersSkeletonJoints.skinTransforms;
+                            Matrix[] skinTransforms = GlobalMembersSkeletonJoints.skinTransforms;
 
                             // Render the skinned mesh.
-                            foreach(ModelMesh helmutMesh in helmutModel.Meshes)
+                            foreach(ModelMesh mesh in model.Meshes)
                             {
-                                foreach(Effect effect in helmutMesh.Effects)
+                                foreach(Effect effect in mesh.Effects)
                                 {
                                     // Every effect on a skeleton model is cast to SkinnedEffect,
                                     // and any other effect type throws InvalidCastException.
@@ -470,14 +470,14 @@ namespace quarato.CroMagRally.Screens
 
                                     skinnedEffect.Alpha = TransitionAlpha;
                                     skinnedEffect.World = world;
-                                    skinnedEffect.SetBoneTransforms(helmutTransforms);
+                                    skinnedEffect.SetBoneTransforms(skinTransforms);
                                     skinnedEffect.View = localToView;
                                     skinnedEffect.Projection = viewToFrustum;
                                     skinnedEffect.EnableDefaultLighting();
                                     skinnedEffect.SpecularColor = Vector3.Zero;
                                 }
 
-                                helmutMesh.Draw();
+                                mesh.Draw();
                             }
 
                             break;

@@ -76,7 +76,7 @@ namespace quarato.CroMagRally.Screens
 
 			// gNewObjectDefinition is a shared template; every field the sprite needs is set here
 			// because values left from earlier objects would otherwise carry over.
-			GlobalMembersObjects.gNewObjectDefinition.group = (int)GlobalMembersObjects.GROUP_BASIC;
+			GlobalMembersObjects.gNewObjectDefinition.group = GlobalMembersObjects.GROUP_BASIC;
 			GlobalMembersObjects.gNewObjectDefinition.type = (int)MetaObjectType.OBJECT_Logo; 
 			GlobalMembersObjects.gNewObjectDefinition.coord.X = viewport.Width / 2f;
 			GlobalMembersObjects.gNewObjectDefinition.coord.Y = 90;
@@ -433,11 +433,11 @@ namespace quarato.CroMagRally.Screens
 
                                     Vector2 spritePosition = new Vector2(theNode.Coord.X, theNode.Coord.Y);
                                     Vector2 spriteOrigin = new Vector2(theNode.SpriteMO.material.Width / 2, theNode.SpriteMO.material.Height / 2);
-                                    Rectangle destRect = new Rectangle(0, 0, theNode.SpriteMO.material.Width, theNode.SpriteMO.material.Height);
+                                    Rectangle sourceRect = new Rectangle(0, 0, theNode.SpriteMO.material.Width, theNode.SpriteMO.material.Height);
 
                                     // Sprites are drawn in screen pixels at Coord X and Y, rotated
                                     // about their centre by Rot.Z, ignoring the 3D camera.
-                                    ScreenManager.SpriteBatch.Draw(theNode.SpriteMO.material, spritePosition, destRect, tintColor, theNode.Rot.Z, spriteOrigin, 1, SpriteEffects.None, 0);
+                                    ScreenManager.SpriteBatch.Draw(theNode.SpriteMO.material, spritePosition, sourceRect, tintColor, theNode.Rot.Z, spriteOrigin, 1, SpriteEffects.None, 0);
                                     
                                     ScreenManager.SpriteBatch.End();
                                     GlobalMembersOGL_Support.OGL_PopState(graphicsDevice);
