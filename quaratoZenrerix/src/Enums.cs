@@ -114,7 +114,7 @@ namespace quarato.Zenrerix
     }
 
     /// <summary>
-    /// Skeleton models; the menu bug is 4 (the literal its callers use).
+    /// Skeleton models; SKELETON_BUG is the menu bug.
     /// </summary>
     public enum SkeletonType
     {

@@ -86,7 +86,7 @@ namespace quarato.Zenrerix
             "Sound68"
         };
 
-        public static SoundEffect[] gSoundEffects = new SoundEffect[69];
+        public static SoundEffect[] gSoundEffects = new SoundEffect[gSoundFiles.Length];
 
         static List<SoundEffectInstance> gActiveSounds = new List<SoundEffectInstance>();
 

@@ -1,4 +1,4 @@
-// For the race (engine-race): when a local player finishes, call
+// For the race: when a local player finishes, call
 //     LIVESupport.RecordRaceResult(TrackNum track, int place, TimeSpan time, string name, CharacterNum driver)
 // (place 0 = first). It records the leaderboard time (race tracks), the TrackProgress bit for a
 // top-three place and the achievement progress, and saves; then call C12Game.Game.AwardAchievements().
