@@ -158,7 +158,6 @@ namespace quarato.CroMagRally
         {
             base.LoadContent();
 
-            // gSoundEffects must be at least as long as gSoundFiles, or loading runs past its end.
             for (int i = 0; i < GlobalMembersAudio.gSoundFiles.Length; i++)
             {
                 GlobalMembersAudio.gSoundEffects[i] = screenManager.Game.Content.Load<SoundEffect>("Sounds\\" + GlobalMembersAudio.gSoundFiles[i]);

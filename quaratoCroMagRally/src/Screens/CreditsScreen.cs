@@ -342,7 +342,7 @@ namespace quarato.CroMagRally.Screens
 			    theStatus		= theNode.StatusBits;						// get object status
 
 			    // see if do even draw this object
-			    if ((theStatus & (StatusBits.STATUS_BIT_HIDDEN | StatusBits.STATUS_BIT_HIDDEN | StatusBits.STATUS_BIT_ISCULLED)) != 0)
+			    if ((theStatus & (StatusBits.STATUS_BIT_HIDDEN | StatusBits.STATUS_BIT_ISCULLED)) != 0)
 				    continue;
 
 			    // Alpha 0 in the node's color filter means fully transparent, so the object is

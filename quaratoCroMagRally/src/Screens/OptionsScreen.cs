@@ -398,7 +398,7 @@ namespace quarato.CroMagRally.Screens
             {
                 StatusBits statusBits = theNodePtr.StatusBits;
                 // Hidden and culled nodes stay in the list but are not drawn.
-                const StatusBits UNNEEDED = StatusBits.STATUS_BIT_HIDDEN | StatusBits.STATUS_BIT_ISCULLED | StatusBits.STATUS_BIT_ISCULLED;
+                const StatusBits UNNEEDED = StatusBits.STATUS_BIT_HIDDEN | StatusBits.STATUS_BIT_ISCULLED;
 
                 if((statusBits & UNNEEDED) == 0)
                 {
@@ -438,7 +438,7 @@ namespace quarato.CroMagRally.Screens
                             }
                         }
 
-                        // Without STATUS_BIT_ROTZFIRST the world matrix applies scale, then X, Y
+                        // Without STATUS_BIT_KEEPBACKFACES the world matrix applies scale, then X, Y
                         // and Z rotation, then translation. CreateWorld with forward -UnitZ and up
                         // Vector3.Up adds no rotation, so it only moves the object to Coord. With
                         // the bit set, the object is a billboard turning about Y toward the

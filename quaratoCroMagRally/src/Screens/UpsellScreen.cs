@@ -93,14 +93,10 @@ namespace quarato.CroMagRally.Screens
             rect.X = (viewport.Bounds.Width - rect.Width) / 2;
             rect.Y = (ScreenManager.GraphicsDevice.Viewport.Bounds.Height - rect.Height) / 2;
 
-            Vector2 positionSteps = new Vector2(rect.X + 120, rect.Y + 20);
-
             ScreenManager.SpriteBatch.Begin();
 
             ScreenManager.SpriteBatch.Draw(backgroundTexture, rect, TintColor);
             ScreenManager.SpriteBatch.End();
-
-            C12Game game = C12Game.Game;
 
             base.Draw(gameTime);
         }
