@@ -170,87 +170,87 @@ namespace quarato.CroMagRally.Screens
 			{
 				case TrackNum.TRACK_NUM_DESERT:
 					LevelInfo.CurrentLevel = LevelInfo.Desert;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/StoneAge_Desert");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/StoneAge_Desert");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/desert", 3);
 					break;
 				case TrackNum.TRACK_NUM_JUNGLE:
 					LevelInfo.CurrentLevel = LevelInfo.Jungle;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/StoneAge_Jungle");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/StoneAge_Jungle");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/jungle", 3);
 					break;
 				case TrackNum.TRACK_NUM_ICE:
 					LevelInfo.CurrentLevel = LevelInfo.Ice;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/StoneAge_Ice");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/StoneAge_Ice");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/ice", 3);
 					break;
 				case TrackNum.TRACK_NUM_CRETE:
 					LevelInfo.CurrentLevel = LevelInfo.Crete;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/BronzeAge_Crete");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/BronzeAge_Crete");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/crete", 3);
 					break;
 				case TrackNum.TRACK_NUM_CHINA:
 					LevelInfo.CurrentLevel = LevelInfo.China;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/BronzeAge_China");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/BronzeAge_China");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/china", 3);
 					break;
 				case TrackNum.TRACK_NUM_EGYPT:
 					LevelInfo.CurrentLevel = LevelInfo.Egypt;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/BronzeAge_Egypt");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/BronzeAge_Egypt");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/egypt", 3);
 					break;
 				case TrackNum.TRACK_NUM_EUROPE:
 					LevelInfo.CurrentLevel = LevelInfo.Europe;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/IronAge_Europe");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/IronAge_Europe");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/europe", 3);
 					break;
 				case TrackNum.TRACK_NUM_SCANDINAVIA:
 					LevelInfo.CurrentLevel = LevelInfo.Scandinavia;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/IronAge_Scandinavia");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/IronAge_Scandinavia");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/scandinavia", 3);
 					break;
 				case TrackNum.TRACK_NUM_ATLANTIS:
 					LevelInfo.CurrentLevel = LevelInfo.Atlantis;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/IronAge_Atlantis");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/IronAge_Atlantis");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/atlantis", 3);
 					break;
 				case TrackNum.TRACK_NUM_AZTEC:
 					LevelInfo.CurrentLevel = LevelInfo.Aztec;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/Battle_Aztec");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/Battle_Aztec");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/aztec", 3);
 					break;
 				case TrackNum.TRACK_NUM_CELTIC:
 					LevelInfo.CurrentLevel = LevelInfo.Celtic;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/Battle_Celtic");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/Battle_Celtic");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/crete", 3);
 					break;
 				case TrackNum.TRACK_NUM_COLISEUM:
 					LevelInfo.CurrentLevel = LevelInfo.Coliseum;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/Battle_Coliseum");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/Battle_Coliseum");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/coliseum", 3);
 					break;
 				case TrackNum.TRACK_NUM_MAZE:
 					LevelInfo.CurrentLevel = LevelInfo.Aztec;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/Battle_Maze");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/Battle_Maze");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/crete", 3);
 					break;
 				case TrackNum.TRACK_NUM_RAMPS:
 					LevelInfo.CurrentLevel = LevelInfo.Ramps;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/Battle_Ramps");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/Battle_Ramps");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/ramps", 3);
 					break;
 				case TrackNum.TRACK_NUM_SPIRAL:
 					LevelInfo.CurrentLevel = LevelInfo.Spiral;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/Battle_Spiral");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/Battle_Spiral");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/crete", 3);
 					break;
 				case TrackNum.TRACK_NUM_STONEHENGE:
 					LevelInfo.CurrentLevel = LevelInfo.Stonehenge;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/Battle_Stonehenge");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/Battle_Stonehenge");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/stonehenge", 3);
 					break;
 				case TrackNum.TRACK_NUM_TARPITS:
 					LevelInfo.CurrentLevel = LevelInfo.Tarpits;
-					Terrain.terrain = (TerrainInfoType)content.Load<TerrainInfoType>("Terrain/Battle_TarPits");
+					Terrain.terrain = content.Load<TerrainInfoType>("Terrain/Battle_TarPits");
 					WorldObjectManager.LevelModel = WorldObjectManager.LoadAndPrimeBG3DModelGroup(content, "Models/tarpits", 3);
 					break;
 			}
@@ -300,7 +300,7 @@ namespace quarato.CroMagRally.Screens
 
 		void networkSession_SessionEnded(object sender, NetworkSessionEndedEventArgs e)
 		{
-			IAsyncResult iar = Guide.BeginShowMessageBox(
+			Guide.BeginShowMessageBox(
 				Strings.exit,
 				Strings.net_session_droppped,
 				new List<string> { Strings.button_ok },
@@ -327,7 +327,6 @@ namespace quarato.CroMagRally.Screens
 			// The second local player always occupies player slot 1 in split screen.
 			Player.LOCAL_PLAYER2 = 1;
 			// This game uses two screens, because two players can play together!
-			CroMagGame mainGame = (CroMagGame)C12Game.Game;
 			
 			// If you are creating a game that supports different resolutions,
 			// you can use the Viewport.AspectRatio property to check whether the
@@ -590,7 +589,7 @@ namespace quarato.CroMagRally.Screens
 			Terrain.DoPlayerTerrainUpdate();
 			
 			// allow rendering of multiple players in multiplayer split screen mode
-				DrawSceneForPlayer(gameTime, (int)currentPlayer);
+				DrawSceneForPlayer(gameTime, currentPlayer);
 
 			// setup next player for next Draw
 			if (Main.gMultiplayerMode == MultiplayerMode.Split)
@@ -785,14 +784,14 @@ namespace quarato.CroMagRally.Screens
 					Sprites.gSpriteBatch.Draw(renderTarget1,
 						new Rectangle(0,
 							0,
-							(int)renderTarget1.Width,
-							(int)(renderTarget1.Height / 2)),
+							renderTarget1.Width,
+							renderTarget1.Height / 2),
 						Color.White);
 					Sprites.gSpriteBatch.Draw(renderTarget2,
 						new Rectangle(0,
-							(int)(renderTarget1.Height / 2) + 1,
-							(int)renderTarget2.Width,
-							(int)(renderTarget2.Height / 2)),
+							renderTarget1.Height / 2 + 1,
+							renderTarget2.Width,
+							renderTarget2.Height / 2),
 						Color.White);
 				}
 				else
@@ -800,8 +799,8 @@ namespace quarato.CroMagRally.Screens
 					Sprites.gSpriteBatch.Draw(renderTarget1,
 						new Rectangle(0,
 							0,
-							(int)renderTarget1.Width,
-							(int)(renderTarget1.Height)),
+							renderTarget1.Width,
+							renderTarget1.Height),
 						Color.White);
 				}
 
@@ -861,7 +860,7 @@ namespace quarato.CroMagRally.Screens
 				Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
 				// Each split view is half height, so its aspect ratio is halved. For example, a
 				// 16:9 screen gives 0.89.
-				OGL_Support.gCurrentAspectRatio = (float) viewport.AspectRatio / 2.0f;
+				OGL_Support.gCurrentAspectRatio = viewport.AspectRatio / 2.0f;
 			} else
 			{
 				OGL_Support.gCurrentAspectRatio = ScreenManager.GraphicsDevice.Viewport.AspectRatio;
@@ -910,7 +909,7 @@ namespace quarato.CroMagRally.Screens
 			disconnectDetected = false;
 			// Any pad that was connected last frame and is now disconnected requests a pause. This
 			// includes pads not owned by this screen.
-			for (int i = 0 ; i < 4 ; i++)
+			for (int i = 0 ; i < InputState.MaxInputs ; i++)
 			{
 				if (input.GamePadWasConnected[i] && input.CurrentGamePadStates[i].IsConnected == false)
 				{
