@@ -88,7 +88,7 @@ namespace quarato.CroMagRally.Screens
             base.HandleInput(input, gameTime);
 
             // A gamepad that was connected has been unplugged.
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < InputState.MaxInputs; ++i)
                 if (input.GamePadWasConnected[i])
                     if (!input.CurrentGamePadStates[i].IsConnected)
                         return;         // dont do the rest
