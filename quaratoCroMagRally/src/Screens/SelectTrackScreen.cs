@@ -125,7 +125,7 @@ namespace quarato.CroMagRally.Screens
 
             backgroundTexture = content.Load<Texture2D>("Screens/Select_BG");
 
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < arrTrackScreenshotName.Length; i++)
             {
                 arrTrackScreenshotTexture[i] = content.Load<Texture2D>("Screens\\TrackSelect\\" + arrTrackScreenshotName[i]);
             }
@@ -137,7 +137,7 @@ namespace quarato.CroMagRally.Screens
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
 
             int intSize;
-            for (int k = 0; k < 9; k++)
+            for (int k = 0; k < arrTrackName.Length; k++)
             {
                 // The name is drawn at scale 0.68, so the measured width is scaled the same way
                 // before centring; a 300-pixel name gives 204 and is shifted left by 102 from
@@ -405,20 +405,20 @@ namespace quarato.CroMagRally.Screens
             spriteBatch.Draw(backgroundTexture, screenRect, TintColor);
 
             Vector2 drawPos = positionZero;
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < arrTrackScreenshotTexture.Length; i++)
             {
                 // Tracks within one slot of the centre scale from 1 down to 0.68; all others stay
                 // at 0.68. For example, a track 0.5 slots away is drawn at 0.84.
-                float scale = Math.Abs((float)i - this.Centerpoint) > 1f ? 0.68f : MathHelper.Lerp(1f, 0.68f, Math.Abs((float)i - this.Centerpoint));
+                float scale = Math.Abs(i - this.Centerpoint) > 1f ? 0.68f : MathHelper.Lerp(1f, 0.68f, Math.Abs(i - this.Centerpoint));
                 // Spacing and origin use the current track's screenshot size, so all screenshots
                 // are assumed to share the same dimensions.
-                drawPos.X = positionZero.X + ((float)i - this.Centerpoint) * this.arrTrackScreenshotTexture[(int)this.activeTrack].Width;
+                drawPos.X = positionZero.X + (i - this.Centerpoint) * this.arrTrackScreenshotTexture[(int)this.activeTrack].Width;
 
-                spriteBatch.Draw(arrTrackScreenshotTexture[i], drawPos, null, TintColor, 0f, new Vector2((float)this.arrTrackScreenshotTexture[(int)this.activeTrack].Bounds.Center.X, this.arrTrackScreenshotTexture[(int)this.activeTrack].Bounds.Center.Y), scale, SpriteEffects.None, 0f);
+                spriteBatch.Draw(arrTrackScreenshotTexture[i], drawPos, null, TintColor, 0f, new Vector2(this.arrTrackScreenshotTexture[(int)this.activeTrack].Bounds.Center.X, this.arrTrackScreenshotTexture[(int)this.activeTrack].Bounds.Center.Y), scale, SpriteEffects.None, 0f);
 
                 if (!trackUnlocks[i])
                 {
-                    spriteBatch.Draw(padlockTexture, drawPos, null, TintColor, 0f, new Vector2((float)this.padlockTexture.Bounds.Center.X, this.padlockTexture.Bounds.Center.Y), scale, SpriteEffects.None, 0.5f);
+                    spriteBatch.Draw(padlockTexture, drawPos, null, TintColor, 0f, new Vector2(this.padlockTexture.Bounds.Center.X, this.padlockTexture.Bounds.Center.Y), scale, SpriteEffects.None, 0.5f);
                 }
             }
 

@@ -108,13 +108,13 @@ namespace quarato.CroMagRally.Screens
 
             // Loads Meter1..Meter8 into slots 0..7, so a stat of 0 shows Meter1 and a stat of 7
             // shows Meter8.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < arrVehicleParamTexture.Length; i++)
             {
                 //Load the images for the parameter meters based on name
                 arrVehicleParamTexture[i] = content.Load<Texture2D>(@"Screens\VehicleSelect\Meter" + (i + 1).ToString());
             }
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < arrVehicleParamNamePosition.Length; i++)
             {
                 // Rows are 48 pixels apart, starting 120 below the pane top; the meter rectangle
                 // below uses the same height so label and meter line up.
@@ -131,21 +131,21 @@ namespace quarato.CroMagRally.Screens
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
 
             //Place the text for each of the pictures
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < arrVehicleName.Length; i++)
             {
                 // The name is drawn at scale 0.68 in Draw, so the measured width is scaled the
                 // same way before centring. For a 300-pixel-wide string on a 1280-wide viewport:
                 // 300*0.68 = 204, X = 640 - 102 = 538.
-                int name = (int)font.MeasureString(arrVehicleName[i]).X;
-                name = (int)(name * 0.68f);
-                arrVehicleNamePosition[i] = new Vector2(viewport.Width / 2 - name / 2, GlobalMembersMain.gPaneBase.Y + 20);
+                int nameWidth = (int)font.MeasureString(arrVehicleName[i]).X;
+                nameWidth = (int)(nameWidth * 0.68f);
+                arrVehicleNamePosition[i] = new Vector2(viewport.Width / 2 - nameWidth / 2, GlobalMembersMain.gPaneBase.Y + 20);
             }
 
             backgroundTexture = content.Load<Texture2D>("Screens/Select_BG");
             padlockTexture = content.Load<Texture2D>(@"Screens\TrackSelect\Padlock");
 
             //Load the different vehicle pictures based on file name
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < arrVehicleTexture.Length; i++)
             {
                 arrVehicleTexture[i] = content.Load<Texture2D>(@"Screens\VehicleSelect\" + vehicleImageName[i]);
             }
@@ -318,12 +318,12 @@ namespace quarato.CroMagRally.Screens
 
             Vector2 currentPos = this.positionZero;
 
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < arrVehicleTexture.Length; i++)
             {
                 // Vehicles within one slot of the centre grow from 0.38 up to 0.68 as they reach
                 // it; all others stay at 0.38. At Centerpoint 2.5, vehicles 2 and 3 are both drawn
                 // at 0.53.
-                float scaler = Math.Abs(i - Centerpoint) > 1f ? .38f : MathHelper.Lerp(.68f, .38f, Math.Abs(i - Centerpoint));
+                float scale = Math.Abs(i - Centerpoint) > 1f ? .38f : MathHelper.Lerp(.68f, .38f, Math.Abs(i - Centerpoint));
                 // 320 pixels between slots; fractional Centerpoint values give the in-between
                 // slide positions.
                 currentPos.X = this.positionZero.X + ((i - Centerpoint) * 320);
@@ -333,13 +333,13 @@ namespace quarato.CroMagRally.Screens
                     0f, new Vector2(
                         this.arrVehicleTexture[(int)this.activeVehicle].Bounds.Center.X,
                         this.arrVehicleTexture[(int)this.activeVehicle].Bounds.Center.Y),
-                    scaler, SpriteEffects.None, 0f);
+                    scale, SpriteEffects.None, 0f);
             }
 
             //Draw the vehicle's name based on the active vehicle
             spriteBatch.DrawString(font, arrVehicleName[(int)activeVehicle], arrVehicleNamePosition[(int)activeVehicle], textColor, 0f, vehicleNameOrigin, .68f, SpriteEffects.None, 0f);
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < arrVehicleParamNames.Length; i++)
             {
                 spriteBatch.DrawString(font, arrVehicleParamNames[i], arrVehicleParamNamePosition[i], textColor, 0f, vehicleNameOrigin, .42f, SpriteEffects.None, 0f);
 
